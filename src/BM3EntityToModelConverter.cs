@@ -419,7 +419,7 @@ public class BM3EntityToModelConverter
     }
 
     // convert the <Quavovio> entity into a QuavovioModel
-    private QuavovioModel ConvertQuavovio(Quavovio quavovioEntity, string sectionLetters)
+    private QuavovioModel ConvertQuavovio(Entities.Quavovio quavovioEntity, string sectionLetters)
     {
         return new QuavovioModel(quavovioEntity.ConnectionMode, quavovioEntity.KeepAlive)
         {

@@ -230,7 +230,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider  : IBwsReader, IBwsWri
             }
             // The performance logger is stopped only on success. Failure paths return without
             // stopping it.
-            _performanceLogger.Stop(methodName:nameof(CreateEvent), objectName: nameof(EntityFrameworkSqLiteBwsDataProvider));
+            _performanceLogger.Stop(methodName:nameof(CreateEvent), dataProvider: nameof(EntityFrameworkSqLiteBwsDataProvider));
             return true;
         }
         catch (Exception e)

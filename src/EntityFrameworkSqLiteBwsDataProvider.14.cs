@@ -238,7 +238,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider :
     /// row does not lose the rest. Success is false if any single retry failed; the count holds the
     /// rows written.
     /// </summary>
-    protected (bool Success, int nOfRecords) TryBulkInsertOrUpdate<TEntity>(
+    protected (bool success, int numberOfRecords) TryBulkInsertOrUpdate<TEntity>(
         BcsSqLiteDataContext context, IEnumerable<TEntity> entities) where TEntity : EntityBase
     {
         var nOfRecords = 0;

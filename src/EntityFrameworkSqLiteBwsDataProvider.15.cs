@@ -30,7 +30,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
     /// <summary>
     /// Pairs each session id of the event with its guid; an unknown event gives an empty list.
     /// </summary>
-    protected List<(int, string)> GetSessionIdMapping(BcsSqLiteDataContext context, string eventGuid)
+    protected List<(int Id, string SessionGuid)> GetSessionIdMapping(BcsSqLiteDataContext context, string eventGuid)
     {
         var sessions = context.Sessions.Where(session => session.EventGuid == eventGuid)
                            .Select(session => new {session.Id, session.SessionGuid}).ToList()
@@ -58,7 +58,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
     /// letters, ToDictionary throws ArgumentException. The value pairs the section id with its
     /// scoring group number.
     /// </summary>
-    protected Dictionary<string, (int, int)> GetSectionLetterToIdMappingForScoringGroup(BcsSqLiteDataContext context, string eventGuid)
+    protected Dictionary<string, (int Id, int ScoringGroupNumber)> GetSectionLetterToIdMappingForScoringGroup(BcsSqLiteDataContext context, string eventGuid)
     {
         var scoringGroupSections = GetSectionPropertiessForScoringGroups(context, eventGuid);
         //The Winners value is not used, 
@@ -107,7 +107,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
     }
 
     //Returns the private id of the section ans the sectionLetters
-    protected List<(int, string, int, BM3Infrastructure.Enums.WinnersType)> GetSectionPropertiessForScoringGroups(BcsSqLiteDataContext context, string eventGuid, int? scoringGroubNumber = null)
+    protected List<(int sectionId, string sectionLetters, int scoringGroupNumber, BM3Infrastructure.Enums.WinnersType winnersType)> GetSectionPropertiessForScoringGroups(BcsSqLiteDataContext context, string eventGuid, int? scoringGroubNumber = null)
     {
         var sections = context.ScoringGroups.Where(scoringGroup => scoringGroup.EventGuid == eventGuid).Where(scoringGroup => scoringGroubNumber == null || scoringGroup.ScoringGroupNumber == scoringGroubNumber.Value)
                               .SelectMany(scoringGroup => scoringGroup.Sections, (scoringGroup, section) => new

@@ -223,7 +223,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
     /// side.
     /// </summary>
     private sealed class SetPlayerQueryCache {
-        public List<(int, string, string, int, WinnersType)>? SectionProperties;
+        public List<(int SectionId, string SectionLetters, string SessionGuid, int ScoringGroupNumber, WinnersType WinnersType)>? SectionProperties;
         public readonly Dictionary<(int, int, int), Movement> MovementPerTableRound = [];
         public readonly Dictionary<(int, int, B3I_ScoringSide), List<Round>> SeatingsPerPair = [];
     }

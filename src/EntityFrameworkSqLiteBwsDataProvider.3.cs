@@ -31,10 +31,9 @@ namespace BellaLin.Quavovio.EfSqLiteDataProvider
             {
                 _performanceLogger.Start();
                 using BcsSqLiteDataContext dbContext = new BcsSqLiteDataContext();
-                // The section id is read from the tuple's seats field, not sectionId, so a section
-                // with no seats counts as not found. An unknown letter gives a default tuple whose
-                // seats is 0, which returns an empty list.
-                int sectionId = GetSectionPropertiessForScoringGroups(dbContext, _currentEventGuid).SingleOrDefault(map => map.letter == sectionLetters).seats;
+                // The scoring group number is read from the tuple, not sectionId. An unknown letter
+                // gives a default tuple whose scoring group number is 0, which returns an empty list.
+                int sectionId = GetSectionPropertiessForScoringGroups(dbContext, _currentEventGuid).SingleOrDefault(map => map.sectionLetters == sectionLetters).scoringGroupNumber;
                 if (sectionId == 0)
                 {
                     CompositeErrorLogger.Warn("No scoringgroup was found for section '" + sectionLetters + "'");
@@ -131,7 +130,7 @@ namespace BellaLin.Quavovio.EfSqLiteDataProvider
                 using BcsSqLiteDataContext dbContext = new BcsSqLiteDataContext();
                 // An unknown letter yields sectionId 0, which is passed to the query as is. No row
                 // is expected for it, so the method returns null.
-                int sectionId = GetSectionPropertiessForScoringGroups(dbContext, _currentEventGuid).Where(map=>map.letter == sectionLetters).Select(map=>map.sectionId).DefaultIfEmpty().FirstOrDefault();
+                int sectionId = GetSectionPropertiessForScoringGroups(dbContext, _currentEventGuid).Where(map=>map.sectionLetters == sectionLetters).Select(map=>map.sectionId).DefaultIfEmpty().FirstOrDefault();
                 // SingleOrDefault throws if more than one round matches. The exception is logged
                 // and null is returned.
                 Entities.Round round = dbContext.GetFullRounds(sectionId, tableNumber, roundNumber).SingleOrDefault()!;
@@ -237,7 +236,7 @@ namespace BellaLin.Quavovio.EfSqLiteDataProvider
                 {
                     // Only round 1 is read, so seats taken up in later rounds are not reflected
                     // here.
-                    List<Entities.Movement> movements = GetFullMovements(dbContext, sectionId.sectionId, 1, includeScore: true);
+                    List<Entities.Movement> movements = GetFullMovements(dbContext, sectionId.sectionId, 1, includePlayers: true);
                     Dictionary<(int playerNumber, B3I_Direction direction), PlayerModel> players = new();
 
                     // The section is added before its players are filled, so a section with no
@@ -300,7 +299,7 @@ namespace BellaLin.Quavovio.EfSqLiteDataProvider
                 // expected to give an empty list. startingWithRound null is passed through
                 // unchanged, and useCache has no effect.
                 int sectionId = GetSectionIdForLetter(dbContext, sectionLetters);
-                return dbContext.GetFullRounds(sectionId, tableNumber, startingRound: startingWithRound).Select(entity => BM3EntityToModelConverter.ConvertRoundWithMovement(entity, sectionLetters)).ToList();
+                return dbContext.GetFullRounds(sectionId, tableNumber, startingWithRound: startingWithRound).Select(entity => BM3EntityToModelConverter.ConvertRoundWithMovement(entity, sectionLetters)).ToList();
             }
             catch (Exception ex)
             {

@@ -9,11 +9,11 @@ using BellaLin.Framework.Net5.Extensions;
 using BellaLin.Framework.Net5.Logging;
 using BellaLin.Framework.Net5.SpecialTypes;
 using Microsoft.EntityFrameworkCore;
-using static BM3Infrastructure.Enums;
+using BM3Infrastructure.Enums;
 using SectionModelMapping = BellaLin.Quavovio3.Infrastructure.Models.SectionModelMapping;
 using BellaLin.Quavovio3.DapperGeneralSupport;
 using BellaLin.Framework.Net5.Interfaces;
-using EfConversion = BellaLin.Quavovio.EfSqLiteDataProvider._Conversion.BM3EntityToModelConverter;
+using EfConversion = BellaLin.Quavovio.EfSqLiteDataProvider.BM3EntityToModelConverter;
 
 namespace BellaLin.Quavovio.EfSqLiteDataProvider
 {

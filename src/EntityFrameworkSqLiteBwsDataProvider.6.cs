@@ -136,11 +136,11 @@ public partial class EntityFrameworkSqLiteBwsDataProvider
       List<(int Id, string SessionGuid)>
         sessionsMapping = GetSessionIdMapping(context, _currentEventGuid);
 
-      // A Guid that is not yet in the database gives the default tuple, so sectionId 0 means the
+      // Letters that are not yet in the database give the default tuple, so sectionId 0 means the
       // section is new.
       int sectionId =
         scoringsGroupProperties.SingleOrDefault(
-          x => x.Guid == updatedSectionDto.SectionGuid).Id;
+          x => x.Guid == updatedSectionDto.Letters).Id;
 
       if (updatedSectionDto.IsDeleted)
       {
@@ -159,8 +159,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider
           northSouthPairSourceSectionId =
             scoringsGroupProperties
               .SingleOrDefault(x =>
-                x.ScoringGroupWinnerType is WinnersType.NorthSouthPair and not WinnersType.EastWestPair &&
-                x.Guid == updatedSectionDto.NorthSouthPairSectionGuid).Id.ToNullable(0);
+                x.Guid == updatedSectionDto.NorthSouthPairSectionLetters).Id.ToNullable(0);
         }
 
         if (!updatedSectionDto.EastWestPairSectionLetters.IsNullOrEmpty())
@@ -168,8 +167,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider
           eastWestPairSourceSectionId =
             scoringsGroupProperties
               .SingleOrDefault(x =>
-                x.ScoringGroupWinnerType is WinnersType.NorthSouthPair and not WinnersType.EastWestPair &&
-                x.Guid == updatedSectionDto.EastWestPairSectionGuid).Id.ToNullable(0);
+                x.Guid == updatedSectionDto.EastWestPairSectionLetters).Id.ToNullable(0);
         }
       }
 
@@ -374,5 +372,24 @@ public partial class EntityFrameworkSqLiteBwsDataProvider
         null,
         nameof(EntityFrameworkSqLiteBwsDataProvider));
     }
+  }
+
+  /// <summary>
+  /// Removes the section of the current event with the given id; the database removes everything
+  /// below it and clears combi links to it.
+  /// </summary>
+  private bool PerformDelete(BcsSqLiteDataContext context, int sectionId)
+  {
+    var section = context.Sections.FirstOrDefault(
+      section => section.Id == sectionId && section.EventGuid == _currentEventGuid);
+    if (section == null)
+    {
+      CompositeErrorLogger.Warn($"No section with id {sectionId} is known in the database.");
+      return false;
+    }
+
+    context.Sections.Remove(section);
+    context.SaveChanges();
+    return true;
   }
 }

@@ -377,7 +377,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider
 
 			using var context = new BcsSqLiteDataContext();
 
-			var settings = new List<Setting>();
+			var settings = new List<SectionQuavovioSetting>();
 
 			foreach (var bmSetting in bmSettings)
 			{

@@ -24,7 +24,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.DependencyInjection;
-using Region = BellaLin.Quavovio.EfSqLiteDataProvider.Entities.Region;
 using Session = BellaLin.Quavovio.EfSqLiteDataProvider.Entities.Session;
 
 namespace BellaLin.Quavovio.EfSqLiteDataProvider;
@@ -40,7 +39,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
             var sectionPropertiess = GetSectionPropertiessForScoringGroups(dbContext, _currentEventGuid);
             // Sections are grouped by the third tuple item of their mapping. A letter with no
             // mapping gives a default key and still gets hand records written under it.
-            var sections = forSections.GroupBy(sectionLetters => sectionPropertiess.SingleOrDefault(map => map.SectionLetter == sectionLetters).Item3);
+            var sections = forSections.GroupBy(sectionLetters => sectionPropertiess.SingleOrDefault(map => map.sectionLetters == sectionLetters).Item3);
             var handrecords = new List<Handrecord>();
             foreach (var group in sections)
             {
@@ -82,8 +81,8 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
                 var currentSectionLetters = group.Key.SectionLetter;
                 var currentMoment = group.Key.Moment;
 
-                var sectionMapping = sectionPropertiess.SingleOrDefault(map => map.SectionLetter == currentSectionLetters);
-                var sectionId = sectionMapping.SectionId;
+                var sectionMapping = sectionPropertiess.SingleOrDefault(map => map.sectionLetters == currentSectionLetters);
+                var sectionId = sectionMapping.sectionId;
                 // A section letter not found in the mapping gives a default SectionId, and that
                 // group is skipped without error.
                 if (sectionId != default)
@@ -158,7 +157,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
                         }
 
                         // Expand round 1 over the movement and store the result
-                        var expandedParticipations = ExpandParticipations(sectionMapping.WinnersType, movementGraph, round1Participations);
+                        var expandedParticipations = ExpandParticipations(sectionMapping.winnersType, movementGraph, round1Participations);
 
                         all.AddRange(round1Participations);
                         all.AddRange(expandedParticipations);
@@ -248,6 +247,6 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
     {
         DebugLogger.Debug(nameof(CreateEvent));
         _performanceLogger.Start();
-        return CreateEvent(sessionGraphs, createFromWmd: true, playerDataDtos, participationDtos, handrecordDtos, quavovio2Settings, quavovio3Settings);
+        return CreateEvent(sessionGraphs, replaceEvent: true, playerDataDtos, participationDtos, handrecordDtos, quavovio2Settings, quavovio3Settings);
     }
 }

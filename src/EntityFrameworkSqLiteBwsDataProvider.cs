@@ -130,7 +130,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
     var keepQuavoviosAlive = section.KeepQuavoviosAlive;
     // ToList runs the query first, so ConvertBridgeTable runs in memory and is never translated to
     // SQL.
-    return context.BridgeTables.Where(table => table.SectionId == sectionId).ToList().Select(entity => entity.ConvertBridgeTable(sectionLetters, keepQuavoviosAlive)).ToList();
+    return context.BridgeTables.Where(table => table.SectionId == sectionId).ToList().Select(entity => BM3EntityToModelConverter.ConvertBridgeTable(entity, sectionLetters, keepQuavoviosAlive)).ToList();
   }
 
   /// <summary>
@@ -329,8 +329,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
   string IBwsReader.GetSessionGuid(string sectionLetters)
   {
     using BcsSqLiteDataContext context = new();
-    (int sectionId, string sessionGuid, int scoringGroupNumber, WinnersType winnersType) = GetSessionForSection(context, _currentEventGuid, sectionLetters);
-    return sessionGuid;
+    return GetSessionForSection(context, _currentEventGuid, sectionLetters).SessionGuid;
   }
 
   /// <summary>
@@ -339,7 +338,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
   List<string> IBwsReader.GetSessionGuids()
   {
     using BcsSqLiteDataContext context = new();
-    return GetSessionIdMapping(context, _currentEventGuid).Select(map => map.sessionGuid).ToList();
+    return GetSessionIdMapping(context, _currentEventGuid).Select(map => map.SessionGuid).ToList();
   }
 
   /// <summary>
@@ -363,19 +362,19 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
 
       foreach (Session sessionEntity in sessionEntities)
       {
-        var session = sessionEntity.ConvertSession();
+        var session = BM3EntityToModelConverter.ConvertSession(sessionEntity);
         sessions.Add(session);
 
         foreach (Section sectionEntity in sessionEntity.Sections)
         {
           // The scoring type is not resolved for this overview, so every section gets
           // UnknownOrNotRelevant.
-          SectionModel section = sectionEntity.ConvertSection(ScoringTypes.UnknownOrNotRelevant, sessionEntity.SessionGuid);
+          SectionModel section = BM3EntityToModelConverter.ConvertSection(sectionEntity, ScoringTypes.UnknownOrNotRelevant, sessionEntity.SessionGuid);
           session.Sections.Add(section);
 
           foreach (BridgeTable tableEntity in sectionEntity.Tables)
           {
-            var table = tableEntity.ConvertBridgeTable(sectionEntity.Letters, sectionEntity.KeepQuavoviosAlive);
+            var table = BM3EntityToModelConverter.ConvertBridgeTable(tableEntity, sectionEntity.Letters, sectionEntity.KeepQuavoviosAlive);
             section.Tables.Add(table);
           }
         }
@@ -398,11 +397,11 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
     {
       _performanceLogger.Start();
       using BcsSqLiteDataContext context = new();
-      var (sessionEntities, scoringGroupEntities) = GetSessionsWithSections(context, convertScoringGroup: true);
+      var (sessionEntities, scoringGroupEntities) = GetSessionsWithSections(context, includeCombiSections: true);
 
       Dictionary<int, string> sectionIdToLettersMapping = GetSectionIdToLettersMappingForScoringGroups(context, _currentEventGuid);
 
-      return sessionEntities.ConvertSessionsWithScoringGroups(scoringGroupEntities, sectionIdToLettersMapping);
+      return BM3EntityToModelConverter.ConvertSessionsWithScoringGroups(sessionEntities, scoringGroupEntities, sectionIdToLettersMapping);
     }
     catch (Exception ex)
     {

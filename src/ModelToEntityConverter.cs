@@ -276,7 +276,7 @@ public class ModelToEntityConverter
     public static Participation ConvertParticipation(ParticipationModel model, string sessionGuid)
     {
         return new Participation(
-            roundUpId: 0,
+            sectionId: 0,
             tableNumber: model.TableNumberId,
             roundNumber: model.RoundId == 0 ? 1 : model.RoundId,
             position: model.Position,

@@ -8,6 +8,7 @@ using BellaLin.Framework.Net5.Interfaces;
 using BellaLin.Framework.Net5.IO;
 using BellaLin.Framework.Net5.Logging;
 using BellaLin.Framework.Net5.Extensions;
+using BellaLin.Framework.Net5.DatabaseWork.EfCore9;
 using BM3Infrastructure.Enums;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;

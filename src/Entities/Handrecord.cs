@@ -279,6 +279,14 @@ namespace BellaLin.Quavovio.EfSqLiteDataProvider.Entities
         /// </summary>
         public int BoardNumber { get; set; }
         /// <summary>
+        /// The event of the handrecord (the scoringgroup's event); not stored.
+        /// </summary>
+        public string EventGuid => ScoringGroupEventGuid;
+        /// <summary>
+        /// The number of the handrecord (its boardnumber); not stored.
+        /// </summary>
+        public int HandrecordNumber => BoardNumber;
+        /// <summary>
         /// Gets if the handrecord has data for double dummy evaluation of the hands.
         /// </summary>
         /// <returns></returns>

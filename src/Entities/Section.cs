@@ -1,6 +1,7 @@
 using BellaLin.Quavovio.DataConnectorClasses.SharedDTO;
 using BellaLin.Quavovio3.Infrastructure.Properties;
 using BellaLin.Framework.Net5.Extensions;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace BellaLin.Quavovio.EfSqLiteDataProvider.Entities;
 
@@ -31,7 +32,7 @@ public class Section : EntityBase, ISingleIdEntity {
             // section.Id is still its default at this point because the section has not been
             // saved, so children get that value as their section id.
             var table = new BridgeTable(tableDTO, section.Id);
-            table.Quavovios.Add(new Quavovio(tableDTO, section.Id));
+            table.Quavovios.Add(new Quavovio(tableDTO, section.Id, B3I_Direction.NorthSouth));
             tables.Add(table);
             var rounds = new List<Round>();
             foreach (var roundDTO in tableDTO.Rounds) {
@@ -56,6 +57,7 @@ public class Section : EntityBase, ISingleIdEntity {
         KeepQuavoviosAlive = sectionDTO.KeepQuavoviosAlive;
         HasExplicitParticipations = sectionDTO.HasExplicitParticipations;
         IsCombiSection = sectionDTO.IsCombiSection;
+        TimeStamp = sectionDTO.TimeStamp;
         // The combi source section ids come from the caller, not from the DTO.
         NorthSouthPairsCombiSectionId = northSouthPairsSourceSectionId;
         EastWestPairsCombiSectionId = eastWestPairsSourceSectionId;
@@ -102,6 +104,11 @@ public class Section : EntityBase, ISingleIdEntity {
     public B3I_LocationType Location => OnlineSessionGuid.IsNullOrEmpty() ? B3I_LocationType.Local : B3I_LocationType.Online;
     public string OnlineSessionGuid { get; set; }
     public int? RoundDuration { get; set; }
+    /// <summary>
+    /// The DTO's time stamp; not stored, it only orders sections for combi coupling.
+    /// </summary>
+    [NotMapped]
+    public string TimeStamp { get; set; }
 
     public List<BridgeTable> Tables { get; set; }
     public List<SectionQuavovioSetting> Settings { get; set; }
