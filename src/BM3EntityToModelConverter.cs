@@ -1,5 +1,4 @@
 using BM3Infrastructure.Enums;
-using BellaLin.Bridge.Net5.Interfaces;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Entities;
 using BellaLin.Quavovio3.Infrastructure.Models;
 using BellaLin.Framework.Net5.Extensions;

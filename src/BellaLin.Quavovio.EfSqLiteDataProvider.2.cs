@@ -7,7 +7,6 @@ using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Entities;
 using BellaLin.Quavovio.DataConnectorClasses.SharedDTO;
 using BM3Infrastructure.Enums;
-using BellaLin.Framework.Net5.SpecialTypes;
 using BellaLin.Quavovio3.Infrastructure.Interfaces;
 using BellaLin.Quavovio3.Infrastructure.Models;
 using BellaLin.Framework.Net5.Extensions;

@@ -1,6 +1,4 @@
 using BM3Infrastructure.Enums;
-using BellaLin.Bridge.Net5.DataModels.BridgeWebScoringDTO;
-using BellaLin.Quavovio.DataConnectorClasses.Interfaces;
 using BellaLin.Quavovio.DataConnectorClasses.SharedDTO;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Entities;
@@ -8,7 +6,6 @@ using BellaLin.Quavovio3.Infrastructure.Interfaces;
 using BellaLin.Quavovio3.Infrastructure.Models;
 using BellaLin.Framework.Net5.Extensions;
 using BellaLin.Framework.Net5.Logging;
-using BellaLin.Framework.Net5.SpecialTypes;
 using EFCore.BulkExtensions;
 using Microsoft.EntityFrameworkCore;
 

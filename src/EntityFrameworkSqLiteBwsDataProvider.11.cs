@@ -1,22 +1,13 @@
 using System.Data.Common;
-using BellaLin.Quavovio.DataConnectorClasses.Interfaces;
 using BellaLin.Quavovio.DataConnectorClasses.SharedDTO;
-using BellaLin.Quavovio.DataConnectorClasses.TableManagement;
-using BellaLin.Quavovio.DataConnector.ScoringProgramClient;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Entities;
-using BellaLin.Quavovio.EfSqLiteDataProvider.Extensions;
-using BellaLin.Quavovio.EfSqLiteDataProvider.Factories;
-using BellaLin.Quavovio.EfSqLiteDataProvider.Helpers;
-using BellaLin.Quavovio.EfSqLiteDataProvider.Logging;
 using BellaLin.Quavovio3.Infrastructure.Interfaces;
 using BellaLin.Framework.Net5.Interfaces;
 using BellaLin.Framework.Net5.Logging;
-using BellaLin.Quavovio.EfSqLiteDataProvider.Extensions.MemberwiseEqualityExtension.MemberwiseEquality;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using EFCore.BulkExtensions;
-using BellaLin.Quavovio.DataConnector.MemberWiseCompare;
 using BellaLin.Framework.Net5.Extensions;
 
 namespace BellaLin.Quavovio.EfSqLiteDataProvider;

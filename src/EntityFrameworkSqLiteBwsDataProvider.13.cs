@@ -1,5 +1,4 @@
 using BM3Infrastructure.Enums;
-using BellaLin.Quavovio.DataConnector.ScoringProgramClient;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Entities;
 using BellaLin.Quavovio3.DapperGeneralSupport;

@@ -2,7 +2,6 @@
 
 using System.Collections.Generic;
 using System.Linq;
-using BellaLin.Quavovio.DataConnector.ScoringProgramClient;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Entities;
 using BellaLin.Quavovio3.Infrastructure.Interfaces;

@@ -1,23 +1,13 @@
 using System.Data;
-using BM3Infrastructure.BwsExportClassesEF;
-using BM3Infrastructure.Code;
-using BM3Infrastructure.Constants;
 using BM3Infrastructure.Enums;
-using BM3Infrastructure.Interfaces;
 using BellaLin.Bridge;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Entities;
 using BellaLin.Quavovio.DataConnectorClasses;
-using BellaLin.Quavovio.DataConnectorClasses.Auxiliaries;
-using BellaLin.Quavovio3.DapperGeneralSupport.Database;
 using BellaLin.Quavovio3.Infrastructure;
-using BellaLin.Quavovio3.Infrastructure.Code.BridgeScoreboardService.Bbo;
-using BellaLin.Quavovio3.Infrastructure.Code.Services;
 using BellaLin.Quavovio3.Infrastructure.Interfaces;
-using BellaLin.Framework.Net5.Enums;
 using BellaLin.Framework.Net5.Interfaces;
 using BellaLin.Framework.Net5.Logging;
-using BellaLin.Framework.Net5.Utilities;
 using Microsoft.EntityFrameworkCore;
 namespace BellaLin.Quavovio.EfSqLiteDataProvider;
 

@@ -1,4 +1,3 @@
-using BellaLin.Quavovio.DataConnector;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Entities;
 using BellaLin.Quavovio3.Infrastructure;
@@ -7,7 +6,6 @@ using BellaLin.Quavovio3.Infrastructure.Interfaces;
 using BellaLin.Quavovio3.Infrastructure.Models;
 using BellaLin.Framework.Net5.Extensions;
 using BellaLin.Framework.Net5.Logging;
-using BellaLin.Framework.Net5.SpecialTypes;
 using Microsoft.EntityFrameworkCore;
 using BM3Infrastructure.Enums;
 using SectionModelMapping = BellaLin.Quavovio3.Infrastructure.Models.SectionModelMapping;

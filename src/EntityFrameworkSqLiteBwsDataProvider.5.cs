@@ -8,26 +8,11 @@ using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Entities;
 using BellaLin.Quavovio3.Infrastructure.Interfaces;
 using BellaLin.Quavovio3.Infrastructure.Models.EventQueue;
-using BellaLin.Quavovio3.Infrastructure.Models.IoModels.MemoryModels;
 using BellaLin.Quavovio3.Infrastructure.Models;
-using BellaLin.Quavovio3.Infrastructure.Enums;
 using BellaLin.Quavovio3.Infrastructure;
-using BellaLin.Quavovio3.Infrastructure.Models.IoModels.ScoringProgramModels;
-using BellaLin.Quavovio3.Infrastructure.StaticFuntionsExtensions;
-using BellaLin.Quavovio3.Infrastructure.Models.IoModels;
-using BellaLin.Quavovio3.Infrastructure.Models.IoModels.QuavovioModels;
-using BellaLin.Quavovio3.Infrastructure.Models.MemoryModels;
-using BellaLin.Quavovio3.Infrastructure.Models.DataManagement;
-using BellaLin.Quavovio3.Infrastructure.Options;
-using BellaLin.Quavovio3.Infrastructure.Specifications;
-using BellaLin.Quavovio3.Infrastructure.Tools;
-using BellaLin.Quavovio3.DapperGeneralSupport.Options;
 using BellaLin.Framework.Net5.Extensions;
 using BellaLin.Framework.Net5.Interfaces;
 using BellaLin.Framework.Net5.Logging;
-using BellaLin.Framework.Net5.SpecialTypes;
-using BellaLin.Framework.Net5.StaticFunctions;
-using BellaLin.Framework.Net5.Tools;
 using Microsoft.EntityFrameworkCore;
 
 namespace BellaLin.Quavovio.EfSqLiteDataProvider

@@ -7,14 +7,11 @@ using System.Threading.Tasks;
 using BellaLin.Quavovio.DataConnectorClasses.SharedDTO;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Entities;
-using BellaLin.Quavovio3.Infrastructure.DTO;
 using BellaLin.Quavovio3.Infrastructure.Interfaces;
 using BM3Infrastructure.Enums;
 using BellaLin.Framework.Net5.Extensions;
 using BellaLin.Framework.Net5.Interfaces;
-using BellaLin.Framework.Net5.InternalsVisibleForTest;
 using BellaLin.Framework.Net5.Logging;
-using BellaLin.Framework.Net5.SpecialTypes;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using EntityParticipation =

@@ -10,9 +10,7 @@ using BellaLin.Quavovio3.Infrastructure.Interfaces;
 using BellaLin.Quavovio3.Infrastructure.Models;
 using BellaLin.Framework.Net5.Extensions;
 using BellaLin.Framework.Net5.Interfaces;
-using BellaLin.Quavovio3.Infrastructure.Common;
 using System.Data.Common;
-using BellaLin.Framework.Net5.SpecialTypes;
 using EFCore.BulkExtensions;
 
 namespace BellaLin.Quavovio.EfSqLiteDataProvider;

@@ -8,8 +8,6 @@ using BellaLin.Framework.Net5;
 using BellaLin.Framework.Net5.Extensions;
 using BellaLin.Framework.Net5.Interfaces;
 using BellaLin.Framework.Net5.Logging;
-using BellaLin.Framework.Net5.Logging.Loggers;
-using BellaLin.Framework.Net5.SpecialTypes;
 using Microsoft.EntityFrameworkCore;
 
 namespace BellaLin.Quavovio.EfSqLiteDataProvider;

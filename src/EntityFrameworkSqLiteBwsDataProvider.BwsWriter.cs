@@ -8,7 +8,6 @@ using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Entities;
 using BellaLin.Framework;
 using BellaLin.Framework.Net5.Logging;
-using BellaLin.Framework.Net5.SpecialTypes;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using SQLitePCL;
