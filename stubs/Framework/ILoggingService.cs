@@ -8,4 +8,5 @@ public interface ILoggingService
     void Warn(string message);
     void Error(string message);
     void Error(Exception exception);
+    void Error(Exception exception, string message);
 }

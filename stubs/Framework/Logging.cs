@@ -29,6 +29,7 @@ public static class LoggingProvider
         public void Warn(string message) => Write(LogLevel.Warn, message);
         public void Error(string message) => Write(LogLevel.Error, message);
         public void Error(Exception exception) => Write(LogLevel.Error, exception?.ToString());
+        public void Error(Exception exception, string message) => Write(LogLevel.Error, message + Environment.NewLine + exception);
 
         private void Write(LogLevel level, string message)
         {
@@ -54,6 +55,7 @@ public class CompositeLogger(params ILoggingService[] loggers) : ILoggingService
     public void Warn(string message) => Array.ForEach(_loggers, logger => logger.Warn(message));
     public void Error(string message) => Array.ForEach(_loggers, logger => logger.Error(message));
     public void Error(Exception exception) => Array.ForEach(_loggers, logger => logger.Error(exception));
+    public void Error(Exception exception, string message) => Array.ForEach(_loggers, logger => logger.Error(exception, message));
 }
 
 /// <summary>

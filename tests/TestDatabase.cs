@@ -1,0 +1,21 @@
+using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BellaLin.Quavovio.EfSqLiteDataProvider.Tests;
+
+/// <summary>
+/// Points the data context at a fresh temporary database file and migrates it, as the host does at start.
+/// The context keeps its path in a static, so tests run one at a time.
+/// </summary>
+public static class TestDatabase
+{
+    public static string CreateFresh()
+    {
+        var path = Path.Combine(Path.GetTempPath(), "quavovio-tests", Guid.NewGuid().ToString("N"), "event.db");
+        BcsSqLiteDataContext.FullDbatabasePath = path;
+        // Migrate() can wait forever on a left-over migration lock, so it runs under a timeout.
+        Assert.True(Task.Run(BcsSqLiteDataContext.UpdateDatabase).Wait(TimeSpan.FromMinutes(2)), "migration timed out");
+        return path;
+    }
+}
