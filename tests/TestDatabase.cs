@@ -1,4 +1,5 @@
 using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
+using Example;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -17,5 +18,18 @@ public static class TestDatabase
         // Migrate() can wait forever on a left-over migration lock, so it runs under a timeout.
         Assert.True(Task.Run(BcsSqLiteDataContext.UpdateDatabase).Wait(TimeSpan.FromMinutes(2)), "migration timed out");
         return path;
+    }
+
+    /// <summary>A fresh database holding the example's event; the provider is built as the host builds it.</summary>
+    public static (EntityFrameworkSqLiteBwsDataProvider Provider, string EventGuid, string SessionGuid) CreateSampleEvent(
+        Func<bool> useExternalPlayerData = null, Func<string> externalPlayerDataFilePath = null)
+    {
+        var path = CreateFresh();
+        var eventGuid = Guid.NewGuid().ToString("N").ToUpperInvariant();
+        var sessionGuid = Guid.NewGuid().ToString("N").ToUpperInvariant();
+        var provider = new EntityFrameworkSqLiteBwsDataProvider(eventGuid, useExternalPlayerData ?? (() => false), externalPlayerDataFilePath ?? (() => null));
+        Assert.True(((Quavovio3.Infrastructure.Interfaces.IBwsWriter)provider).CreateEvent([SampleEvent.Session(eventGuid, sessionGuid)], path,
+            SampleEvent.Players(sessionGuid), SampleEvent.Participations(sessionGuid), [], [], []));
+        return (provider, eventGuid, sessionGuid);
     }
 }
