@@ -1,0 +1,216 @@
+using System.Reflection;
+using BellaLin.Quavovio.DataConnectorClasses.SharedDTO;
+using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
+using BellaLin.Quavovio.EfSqLiteDataProvider.Entities;
+using BellaLin.Quavovio3.Infrastructure.Interfaces;
+using BellaLin.Quavovio3.Infrastructure.Models;
+using BellaLin.Quavovio3.Infrastructure.Models.EventQueue;
+using Example;
+
+namespace BellaLin.Quavovio.EfSqLiteDataProvider.Tests;
+
+public class DevicesAndSettingsTests
+{
+    [Fact]
+    public void SectionSettingsKeepAliveAndShutDownAreStoredAndReadBack()
+    {
+        var path = TestDatabase.CreateFresh();
+        var eventGuid = Guid.NewGuid().ToString("N");
+        var provider = new EntityFrameworkSqLiteBwsDataProvider(eventGuid, () => false, () => null);
+        IBwsWriter writer = provider;
+        IBwsReader reader = provider;
+        Assert.True(writer.CreateEvent([SampleEvent.Session(eventGuid, "S1")], path, SampleEvent.Players("S1"), [], [],
+            [new Quavovio2SettingsDTO { SectionLetters = "A", AutoShutDownBPC = true }], []));
+        Assert.True(reader.AutoShutDownBPC());
+
+        var bm2 = writer.AddOrUpdateQuavovio2Settings([new Quavovio2SettingsDTO
+            { SectionLetters = "A", BM2PINcode = "1234", MaximumResults = 8, BM2ScoreRecap = true, BM2AutoShowScoreRecap = true }]);
+        Assert.True(bm2.Success);
+        Assert.Equal(50, bm2.NumberOfUpdatedRecords);
+        var bm3 = new Quavovio3SettingsDTO { SectionLetters = "A", BM3PINcode = "99", BM3Language = LanguageOption.Dutch, BM3ScreenDimMode = 5 };
+        Assert.Equal(26, writer.AddOrUpdateQuavovio3Settings([bm3, new Quavovio3SettingsDTO { SectionLetters = "Z" }]).NumberOfUpdatedRecords);
+        bm3.BM3PINcode = "77";
+        Assert.True(writer.AddOrUpdateQuavovio3Settings([bm3]).Success);
+
+        var a2 = reader.GetQuavovio2SettingsDictionary(["A", "Z"]);
+        Assert.Equal(["A"], a2.Keys);
+        Assert.Equal("1234", a2["A"]["BM2PINcode"]);
+        Assert.Equal("8", a2["A"]["MaximumResults"]);
+        Assert.Equal(((int)Bm2ScoreRecapOption.Auto).ToString(), a2["A"]["ScoreRecapOption"]);
+        Assert.False(a2["A"].ContainsKey("waitingForMovement"));
+        var a3 = reader.GetQuavovio3SettingsDictionary(null)["A"];
+        Assert.Equal(27, a3.Count);
+        Assert.Equal("77", a3["tdPinCode"]);
+        Assert.Equal("1", a3["language"]);
+        Assert.Equal("5", a3["dimMode"]);
+        Assert.Equal("NoKeepAlive", a3["waitingForMovement"]);
+
+        Assert.Equal((true, true), writer.SetKeepQuavoviosAlive("A", true));
+        Assert.Equal((true, false), writer.SetKeepQuavoviosAlive("A", true));
+        Assert.Equal((false, false), writer.SetKeepQuavoviosAlive("Z", true));
+        Assert.Equal("KeepAlive", reader.GetQuavovio3SettingsDictionary(["A"])["A"]["waitingForMovement"]);
+        Assert.All(reader.GetAllTables("A"), table => Assert.True(table.KeepQuavoviosAlive));
+        Assert.All(Quavovios(reader, "S1"), quavovio => Assert.True(quavovio.KeepAlive));
+
+        Assert.False(reader.IsCloseRequested());
+        using (var context = new BcsSqLiteDataContext())
+        {
+            context.EventSettings.Single(setting => setting.EventGuid == eventGuid).ShutDownNow = true;
+            context.SaveChanges();
+        }
+        Assert.True(reader.IsCloseRequested());
+        writer.ClearCloseRequest();
+        Assert.False(reader.IsCloseRequested());
+        Assert.True(reader.AutoShutDownBPC());
+    }
+
+    [Fact]
+    public async Task QueueItemsAndTableManagementSetTheTablesQuavovios()
+    {
+        var (provider, _, sessionGuid) = TestDatabase.CreateSampleEvent();
+        IBwsWriter writer = provider;
+        ITableManagement tables = provider;
+        QuavovioModel Device(int table) => Quavovios(provider, sessionGuid).Single(q => q.TableNumberId == table);
+
+        Assert.Equal(CommunicationResult.DataAdded, writer.HandleEventQueueItem(new ConnectEventQueueItem { SectionLetters = "A", TableNumber = 1 }, false));
+        Assert.True(Device(1).ConnectedState);
+        Assert.False(Device(2).ConnectedState);
+        Assert.Equal(CommunicationResult.DataAdded, writer.HandleEventQueueItem(new DisconnectEventQueueItem { SectionLetters = "A", TableNumber = 1 }, false));
+        Assert.False(Device(1).ConnectedState);
+
+        writer.HandleEventQueueItem(new ConnectEventQueueItem { SectionLetters = "A", TableNumber = 1 }, false);
+        writer.HandleEventQueueItem(new ConnectEventQueueItem { SectionLetters = "A", TableNumber = 2 }, false);
+        Assert.Equal(ResultCode.Success, await tables.LogOffTablesAsync("A", [1, 2]));
+        Assert.False(Device(1).ConnectedState || Device(2).ConnectedState);
+
+        Assert.Equal(ResultCode.RC_Ok, await tables.SetQuavovioToOffline("A", 1));
+        Assert.Equal(QuavovioModel.ConnectionMode.Offline, Device(1).Mode);
+        Assert.Equal(QuavovioModel.ConnectionMode.Auto, Device(2).Mode);
+        Assert.Equal(ResultCode.RC_Ok, await tables.ResetQuavovioConnectionMode("A", 1));
+        Assert.Equal(QuavovioModel.ConnectionMode.Hybrid, Device(1).Mode);
+    }
+
+    [Fact]
+    public async Task TdCallsAreStoredReadFromAnIdAndResetByTable()
+    {
+        var (provider, _, _) = TestDatabase.CreateSampleEvent();
+        IBwsWriter writer = provider;
+        IBwsReader reader = provider;
+        ITableManagement tables = provider;
+        var item = new CallTDEventQueueItem { SectionLetters = "A", TableNumber = 1, RoundNumber = 1,
+            QuavovioDirection = B3I_Direction.NorthSouth, TimeStamp = new DateTime(2026, 12, 13, 20, 0, 0) };
+        Assert.Equal(CommunicationResult.Acknowledged, writer.HandleEventQueueItem(item, false));
+        Assert.Equal(CommunicationResult.Acknowledged, writer.HandleEventQueueItem(item, false));
+        var call = new TDCallModel { SectionLetterId = "A", TableNumberId = 2, RoundId = 2, Direction = B3I_Direction.NorthSouth, Timestamp = 5 };
+        Assert.Equal(ResultCode.Success, await tables.InsertOrUpdateTDCallAsync(call));
+
+        var calls = reader.GetTDCallsFromId(0);
+        Assert.Equal(2, calls.Count);
+        Assert.Equal(("A", 1, 1, item.TimeStamp.Ticks, TDCallStatus.Started), (calls[0].SectionLetterId, calls[0].TableNumberId, calls[0].RoundId, calls[0].Timestamp, calls[0].Status));
+        Assert.Equal((call.Id, 2, 2, 5L), (calls[1].Id, calls[1].TableNumberId, calls[1].RoundId, calls[1].Timestamp));
+        Assert.True(call.Id > calls[0].Id);
+        Assert.Equal([call.Id], reader.GetTDCallsFromId(calls[0].Id).Select(c => c.Id));
+
+        call.Status = TDCallStatus.Cancelled;
+        Assert.Equal(ResultCode.Success, await tables.InsertOrUpdateTDCallAsync(call));
+        Assert.Equal(ResultCode.UnknownItemRequested, await tables.InsertOrUpdateTDCallAsync(new TDCallModel { Id = 999, SectionLetterId = "A" }));
+        Assert.Equal(ResultCode.Success, await tables.ResetTDCallAsync("A", 1));
+        Assert.Equal([TDCallStatus.DeletedByTD, TDCallStatus.Cancelled], reader.GetTDCallsFromId(0).Select(c => c.Status));
+    }
+
+    [Fact]
+    public async Task CloudUploadAndHybridPlayMarksAreStoredPerSessionAndSection()
+    {
+        var path = TestDatabase.CreateFresh();
+        var eventGuid = Guid.NewGuid().ToString("N");
+        var provider = new EntityFrameworkSqLiteBwsDataProvider(eventGuid, () => false, () => null);
+        IBwsWriter writer = provider;
+        IBwsReader reader = provider;
+        IManageLocalEvents local = provider;
+        var second = SampleEvent.Session(eventGuid, "S2", "B");
+        second.ScoringGroups[0].ScoringGroupNumber = second.ScoringGroups[0].Sections[0].ScoringGroupNumber = 2;
+        Assert.True(writer.CreateEvent([SampleEvent.Session(eventGuid, "S1"), second], path, [], [], [], [], []));
+        Dictionary<string, bool> Marks() => reader.GetEventsOverview().ToDictionary(s => s.SessionGuid, s => s.ShowInApp);
+
+        Assert.True(writer.UnmarkSessionForCloudUpload("S1"));
+        Assert.True(writer.UnmarkSessionForCloudUpload("S2"));
+        Assert.False(reader.HaveAnySessionsBeenMarkedForCloudUpload());
+        Assert.True(writer.MarkSessionForCloudUpload("S2"));
+        Assert.Equal(new Dictionary<string, bool> { ["S1"] = false, ["S2"] = true }, Marks());
+        Assert.True(reader.HaveAnySessionsBeenMarkedForCloudUpload());
+        Assert.True(writer.UnmarkSessionForCloudUpload("S2"));
+        Assert.True(writer.MarkSessionForCloudUpload(null));
+        Assert.Equal(new Dictionary<string, bool> { ["S1"] = true, ["S2"] = true }, Marks());
+
+        Dictionary<string, (string, int)> Hybrid() => reader.GetSessionsWithSections().SelectMany(s => s.Sections)
+            .ToDictionary(s => s.SectionLetterId, s => (s.OnlineEventGuid, s.OnlineEventRoundDuration));
+        Assert.False(writer.MarkSectionsForHybridPlay([("E1", "A", 30), ("E2", "Z", 10)]));
+        Assert.Equal(("E1", 30), Hybrid()["A"]);
+        Assert.True(writer.MarkSectionsForHybridPlay([("E1", "A", 30), ("E2", "B", 20)]));
+        Assert.Equal(("E2", 20), Hybrid()["B"]);
+        Assert.True(await local.UnregisterLocalSectionForHybridPlay("A"));
+        Assert.Equal(new Dictionary<string, (string, int)> { ["A"] = (null, 0), ["B"] = ("E2", 20) }, Hybrid());
+        Assert.True(await local.RegisterLocalSectionForHybridPlay("A", "E3", 25));
+        Assert.Equal(("E3", 25), Hybrid()["A"]);
+        Assert.True(writer.UnmarkEventForHybridPlay());
+        Assert.All(Hybrid().Values, value => Assert.Equal((null, 0), value));
+    }
+
+    [Fact]
+    public async Task UnknownSectionLettersAreRefusedByEveryTableCall()
+    {
+        var (provider, _, _) = TestDatabase.CreateSampleEvent();
+        ITableManagement tables = provider;
+        Assert.Equal(ResultCode.UnknownItemRequested, await tables.LogOffTablesAsync("Z", [1]));
+        Assert.Equal(ResultCode.RC_NotFound, await tables.SetQuavovioToOffline("Z", 1));
+        Assert.Equal(ResultCode.RC_NotFound, await tables.ResetQuavovioConnectionMode("Z", 1));
+        Assert.Equal(ResultCode.UnknownItemRequested, await tables.ResetTDCallAsync("Z", 1));
+        Assert.Equal(ResultCode.UnknownItemRequested, await tables.InsertOrUpdateTDCallAsync(new TDCallModel { SectionLetterId = "Z", TableNumberId = 1 }));
+        IBwsWriter writer = provider;
+        Assert.Equal(CommunicationResult.ErrorWhileSaving, writer.HandleEventQueueItem(new ConnectEventQueueItem { SectionLetters = "Z", TableNumber = 1 }, false));
+        Assert.Equal(CommunicationResult.NotAcknowledged, writer.HandleEventQueueItem(new CallTDEventQueueItem { SectionLetters = "Z", TableNumber = 1 }, false));
+        Assert.Empty(((IBwsReader)provider).GetTDCallsFromId(0));
+    }
+
+    [Fact]
+    public void SettingCreateKeepsEmptyValuesOnlyForDtosAndWritesEveryTableAndDirection()
+    {
+        var fromDto = Setting.Create(new Quavovio2SettingsDTO(), 7);
+        Assert.Equal(50, fromDto.Count);
+        Assert.Null(fromDto.Single(s => s.SettingKey == "BM2PINcode").SettingValue);
+        Assert.All(fromDto, s => Assert.Equal((7, QuavovioType.Quavovio2Table), (s.SectionId, s.BmType)));
+        var bm3FromDto = Setting.Create(new Quavovio3SettingsDTO { BM3PINcode = "" }, 7);
+        Assert.Equal(26, bm3FromDto.Count);
+        Assert.Equal("", bm3FromDto.Single(s => s.SettingKey == "BM3TdPinCode").SettingValue);
+
+        var bm2 = Settings<IQuavovio2Settings>(new() { ["BM2PINcode"] = "", ["MaximumResults"] = 4, ["ScoreRecapOption"] = Bm2ScoreRecapOption.OnTdCommand, ["LeadCard"] = true });
+        Assert.Equal(new Dictionary<string, string> { ["MaximumResults"] = "4", ["ScoreRecapOption"] = ((int)Bm2ScoreRecapOption.OnTdCommand).ToString(), ["LeadCard"] = "1" },
+            Setting.Create(bm2, 7).ToDictionary(s => s.SettingKey, s => s.SettingValue));
+        var bm3 = Setting.Create(Settings<IQuavovio3Settings>(new() { ["TdPinCode"] = "12", ["DimMode"] = (byte)3 }), 7);
+        Assert.Equal([("BM3TdPinCode", "12", QuavovioType.Quavovio3), ("BM3DimMode", "3", QuavovioType.Quavovio3)], bm3.Select(s => (s.SettingKey, s.SettingValue, s.BmType)));
+
+        var perTable = Setting.Create(new Quavovio3SettingsDTO(), 7, [1, 2], [B3I_Direction.North, B3I_Direction.East]);
+        Assert.Equal(26 * 4, perTable.Count);
+        Assert.Equal([(1, B3I_Direction.North), (1, B3I_Direction.East), (2, B3I_Direction.North), (2, B3I_Direction.East)],
+            perTable.Where(s => s.SettingKey == "BM3Language").Select(s => (s.TableNumber, s.Direction)));
+        var receive = Setting.Create(new Quavovio2SettingsDTO(), 7, [3], []);
+        Assert.Equal(50, receive.Count);
+        Assert.All(receive, s => Assert.Equal((3, B3I_Direction.Receive, QuavovioType.Quavovio2Table), (s.TableNumber, s.Direction, s.BmType)));
+    }
+
+    private static IEnumerable<QuavovioModel> Quavovios(IBwsReader reader, string sessionGuid) =>
+        reader.GetFullSession(sessionGuid, false).Sessions.SelectMany(s => s.Sections).SelectMany(s => s.Tables).SelectMany(t => t.Quavovios);
+
+    private static T Settings<T>(Dictionary<string, object> values) where T : class
+    {
+        var proxy = DispatchProxy.Create<T, SettingsProxy>();
+        ((SettingsProxy)(object)proxy).Values = values;
+        return proxy;
+    }
+
+    public class SettingsProxy : DispatchProxy
+    {
+        public Dictionary<string, object> Values;
+        protected override object Invoke(MethodInfo method, object[] args) => Values.GetValueOrDefault(method.Name[4..]);
+    }
+}
