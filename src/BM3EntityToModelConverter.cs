@@ -166,17 +166,17 @@ public class BM3EntityToModelConverter
             
             // Returns null when the section is empty, the pair number is 0 or negative, or the
             // source section has no entry.
-            PlayerModel? ResolvePlayer(string sourceSection, int pairNumber, PlayerInPairDirection seatInPair)
+            PlayerModel? ResolvePlayer(string sourceSection, int pairNumber, PlayerInPairDirection seatInPair, B3I_ScoringSide side)
             {
                 if (sourceSection.IsNullOrEmpty() || pairNumber <= 0 || !pairPlayers.TryGetValue(sourceSection, out var lookup))
                 {
                     return null;
                 }
                 
-                // Tries the one-winner key (None) first, then north-south, then east-west, and the
-                // first match wins. A pair number therefore resolves even when the source section
-                // scores without sides.
-                foreach (var scoringSide in new[] { B3I_ScoringSide.None, B3I_ScoringSide.NorthSouth, B3I_ScoringSide.EastWest })
+                // Tries the one-winner key (None) first, then the side the pair plays in the combi
+                // section. A pair number therefore resolves even when the source section scores
+                // without sides.
+                foreach (var scoringSide in new[] { B3I_ScoringSide.None, side })
                 {
                     if (lookup.TryGetValue((pairNumber, scoringSide), out var columns))
                     {
@@ -192,12 +192,12 @@ public class BM3EntityToModelConverter
                 var eastWestSource = mapping.GetCombiSourceSectionLetter(combiSection.SectionLetterId, B3I_ScoringSide.EastWest); // E-W pair row
                 foreach (var movement in combiSection.Tables.SelectMany(t => t.Rounds).SelectMany(r => r.Movements))
                 {
-                    AttachSeat(movement, combiSection.SectionLetterId, B3I_Direction.North, ResolvePlayer(northSouthSource, movement.PairNorthSouth, PlayerInPairDirection.North));
-                    AttachSeat(movement, combiSection.SectionLetterId, B3I_Direction.South, ResolvePlayer(northSouthSource, movement.PairNorthSouth, PlayerInPairDirection.South));
+                    AttachSeat(movement, combiSection.SectionLetterId, B3I_Direction.North, ResolvePlayer(northSouthSource, movement.PairNorthSouth, PlayerInPairDirection.North, B3I_ScoringSide.NorthSouth));
+                    AttachSeat(movement, combiSection.SectionLetterId, B3I_Direction.South, ResolvePlayer(northSouthSource, movement.PairNorthSouth, PlayerInPairDirection.South, B3I_ScoringSide.NorthSouth));
                     // East and West read the North and South columns of the east-west source pair.
                     // The columns give a player's place within the pair, not the compass seat.
-                    AttachSeat(movement, combiSection.SectionLetterId, B3I_Direction.East, ResolvePlayer(eastWestSource, movement.PairEastWest, PlayerInPairDirection.North));
-                    AttachSeat(movement, combiSection.SectionLetterId, B3I_Direction.West, ResolvePlayer(eastWestSource, movement.PairEastWest, PlayerInPairDirection.South));
+                    AttachSeat(movement, combiSection.SectionLetterId, B3I_Direction.East, ResolvePlayer(eastWestSource, movement.PairEastWest, PlayerInPairDirection.North, B3I_ScoringSide.EastWest));
+                    AttachSeat(movement, combiSection.SectionLetterId, B3I_Direction.West, ResolvePlayer(eastWestSource, movement.PairEastWest, PlayerInPairDirection.South, B3I_ScoringSide.EastWest));
                 }
             }
             
@@ -237,10 +237,10 @@ public class BM3EntityToModelConverter
             return;
         }
         
-        // index the real (non-combi) participants of the source sections by section + number
+        // index the real (non-combi) participants of the source sections by section + number + side
         var fromSources = participants
             .Where(p => !combiSectionLetters.Contains(p.SectionLetterId))
-            .GroupBy(p => (p.SectionLetterId, p.ParticipantNumber))
+            .GroupBy(p => (p.SectionLetterId, p.ParticipantNumber, p.ScoringSide))
             .ToDictionary(g => g.Key, g => g.First());
         
         // Participants with ScoringSide None are skipped, because the source letter is looked up
@@ -248,7 +248,8 @@ public class BM3EntityToModelConverter
         foreach (var combiParticipant in participants.Where(p => combiSectionLetters.Contains(p.SectionLetterId) && p.ScoringSide != B3I_ScoringSide.None))
         {
             var source = mapping.GetCombiSourceSectionLetter(combiParticipant.SectionLetterId, combiParticipant.ScoringSide);
-            if (!source.IsNullOrEmpty() && fromSources.TryGetValue((source, combiParticipant.ParticipantNumber), out var sourceParticipant))
+            if (!source.IsNullOrEmpty() && (fromSources.TryGetValue((source, combiParticipant.ParticipantNumber, combiParticipant.ScoringSide), out var sourceParticipant) ||
+                                            fromSources.TryGetValue((source, combiParticipant.ParticipantNumber, B3I_ScoringSide.None), out sourceParticipant)))
             {
                 // ??= keeps a player that is already present and only fills empty slots.
                 combiParticipant.NorthOrEastPlayer ??= sourceParticipant.NorthOrEastPlayer;
@@ -370,6 +371,7 @@ public class BM3EntityToModelConverter
             FirstName = playerEntity.FirstName.ToNonNullable(),
             LastName = playerEntity.LastName.ToNonNullable(),
             PlayerNumberId  = playerEntity.PlayerNumber,
+            SessionGuid = playerEntity.SessionGuid,
             CountryCode  = playerEntity.CountryCode.ToNonNullable()
         };
     }
