@@ -213,10 +213,8 @@ public partial class EntityFrameworkSqLiteBwsDataProvider
 
           bool allSourcesKnown = true;
 
-          // ToNullable(0) maps a missing source match to null, so these checks only catch an
-          // explicit id of 0; a null source id passes and then makes First() throw below, which
-          // the outer catch turns into false.
-          if (northSouthPairSourceSectionId == 0)
+          // ToNullable(0) maps a missing source match to null.
+          if (northSouthPairSourceSectionId == null)
           {
             allSourcesKnown = false;
             CompositeErrorLogger.Error(
@@ -225,7 +223,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider
               "Make sure to add the source sections first.");
           }
 
-          if (eastWestPairSourceSectionId == 0)
+          if (eastWestPairSourceSectionId == null)
           {
             allSourcesKnown = false;
             CompositeErrorLogger.Error(
