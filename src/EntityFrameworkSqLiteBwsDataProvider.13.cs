@@ -264,8 +264,9 @@ namespace BellaLin.Quavovio.EfSqLiteDataProvider
         /// </summary>
         private B3I_Direction DetermineFirstRoundPosition(Movement movement, int pairNr, B3I_Direction originalPosition)
         {
-            bool isNorthSouth = movement.PairNorthSouth == pairNr;
             bool isEastWest = movement.PairEastWest == pairNr;
+            // With two winners both sides can hold the same pair number; the seat's side decides.
+            bool isNorthSouth = movement.PairNorthSouth == pairNr && !(isEastWest && originalPosition.ToScoringSide() == B3I_ScoringSide.EastWest);
             if (!isNorthSouth && !isEastWest) return B3I_Direction.None;
 
             return originalPosition switch

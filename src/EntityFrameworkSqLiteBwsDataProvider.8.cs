@@ -158,6 +158,11 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
                 }
             }
 
+            // A generated number gets its stub player, as CreateEvent writes them, so the participation's
+            // player key exists; stubs already stored keep their names.
+            dbContext.BulkInsert(all.Where(p => p.PlayerNumber.StartsWith(Player.GeneratedNumberPrefix)).Select(p => new Player(p.SessionGuid, p.PlayerNumber))
+                .DistinctBy(p => (p.SessionGuid, p.PlayerNumber)).Where(g => !dbContext.Players.Any(p => p.SessionGuid == g.SessionGuid && p.PlayerNumber == g.PlayerNumber)).ToList());
+
             // All groups are written together in one bulk call once every group's deletions are
             // saved; the count returned is the number of rows passed in.
             var saveResults = TryBulkInsertOrUpdate(dbContext, all);
