@@ -370,7 +370,8 @@ public class BM3EntityToModelConverter
             FirstName = playerEntity.FirstName.ToNonNullable(),
             LastName = playerEntity.LastName.ToNonNullable(),
             PlayerNumberId  = playerEntity.PlayerNumber,
-            CountryCode  = playerEntity.CountryCode.ToNonNullable()
+            CountryCode  = playerEntity.CountryCode.ToNonNullable(),
+            SessionGuid = playerEntity.SessionGuid
         };
     }
     

@@ -232,7 +232,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
     }
 
     /// <summary>
-    /// Starts the performance timer and passes createFromWmd: true; stopping the timer is left to
+    /// Starts the performance timer and passes replaceEvent: true; stopping the timer is left to
     /// the shared CreateEvent.
     /// </summary>
     bool IBwsWriter.CreateEvent(IEnumerable<SessionDTO> sessionGraphs, string dbFullPath, IEnumerable<PlayerDataDTO> playerDataDtos,

@@ -197,6 +197,7 @@ public class ModelToEntityConverter
             GameType = sectionModel.GameType,
             Winners = sectionModel.Winners,
             IsCombiSection = sectionModel.IsCombiSection,
+            HasExplicitParticipations = sectionModel.HasExplicitParticipations,
             MovingGroupId = sectionModel.MovingGroupId,
             SectionName = sectionModel.SectionName,
         };
