@@ -130,7 +130,8 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
             }
 
             context.Sessions.AddRange(sessions);
-            context.ScoringGroups.AddRange(newScoringGroups);
+            // Sessions of one event can share a new scoring group; it is added once.
+            context.ScoringGroups.AddRange(newScoringGroups.DistinctBy(sg => sg.ScoringGroupNumber));
             context.ScoringGroups.UpdateRange(updateScoringGroups);
             context.SaveChanges();
             // Deduplicated after SaveChanges and before the bulk insert. Several sessions can

@@ -123,6 +123,20 @@ public class EventLifecycleTests
     }
 
     [Fact]
+    public void SessionsSharingAScoringGroupAreCreatedTogether()
+    {
+        var path = TestDatabase.CreateFresh();
+        var (eventGuid, first, second) = (NewGuid(), NewGuid(), NewGuid());
+        var provider = Provider(eventGuid);
+
+        Assert.True(((IBwsWriter)provider).CreateEvent([SampleEvent.Session(eventGuid, first), SampleEvent.Session(eventGuid, second, "B")], path,
+            SampleEvent.Players(first), SampleEvent.Participations(first), [new HandrecordDTO { EventGuid = eventGuid, ScoringGroupNumber = 1, BoardNumber = 1, NorthSpades = "AK" }], [], []));
+
+        Assert.Equal((first, second), (((IBwsReader)provider).GetSessionGuid("A"), ((IBwsReader)provider).GetSessionGuid("B")));
+        Assert.Equal("AK", Assert.Single(((IBwsReader)provider).GetHandrecords("B", [1], false)).NorthSpades);
+    }
+
+    [Fact]
     public void AModelStoredWithCreateEventComesBackTheSame()
     {
         var path = TestDatabase.CreateFresh();
