@@ -10,17 +10,17 @@ namespace Example;
 /// </summary>
 public static class SampleEvent
 {
-    public static SessionDTO Session(string eventGuid, string sessionGuid, string sectionLetters = "A") => new()
+    public static SessionDTO Session(string eventGuid, string sessionGuid) => new()
     {
         EventGuid = eventGuid,
         SessionGuid = sessionGuid,
         Name = "Monday pairs",
         Year = 2026, Month = 12, Day = 13, Hour = 19, Minute = 30,
         ShowInApp = true,
-        ScoringGroups = [new ScoringGroupDTO { ScoringGroupNumber = 1, ScoringMethod = 1, Name = "Open", Sections = [Section(sectionLetters)] }],
+        ScoringGroups = [new ScoringGroupDTO { ScoringGroupNumber = 1, ScoringMethod = 1, Name = "Open", Sections = [Section("A")] }],
     };
 
-    public static SectionDTO Section(string letters) => new()
+    private static SectionDTO Section(string letters) => new()
     {
         Letters = letters,
         ScoringGroupNumber = 1,
@@ -61,12 +61,12 @@ public static class SampleEvent
     private static PlayerDataDTO Player(string sessionGuid, string number, string firstName, string lastName) =>
         new() { SessionGuid = sessionGuid, PlayerNumber = number, FirstName = firstName, LastName = lastName, CountryCode = "NL" };
 
-    public static ParticipationDTO[] Participations(string sessionGuid, string sectionLetters = "A") =>
+    public static ParticipationDTO[] Participations(string sessionGuid) =>
     [
-        Seat(sessionGuid, sectionLetters, "101", B3I_Direction.North),
-        Seat(sessionGuid, sectionLetters, "102", B3I_Direction.East),
-        Seat(sessionGuid, sectionLetters, "103", B3I_Direction.South),
-        Seat(sessionGuid, sectionLetters, "104", B3I_Direction.West),
+        Seat(sessionGuid, "A", "101", B3I_Direction.North),
+        Seat(sessionGuid, "A", "102", B3I_Direction.East),
+        Seat(sessionGuid, "A", "103", B3I_Direction.South),
+        Seat(sessionGuid, "A", "104", B3I_Direction.West),
     ];
 
     private static ParticipationDTO Seat(string sessionGuid, string sectionLetters, string number, B3I_Direction direction) => new()
@@ -80,9 +80,9 @@ public static class SampleEvent
     };
 
     /// <summary>Four spades by North at table 1, round 1, board 1, making ten tricks.</summary>
-    public static SaveBoardResultEventQueueItem Result(string sectionLetters = "A") => new()
+    public static SaveBoardResultEventQueueItem Result() => new()
     {
-        SectionLetters = sectionLetters,
+        SectionLetters = "A",
         TableNumber = 1,
         RoundNumber = 1,
         BoardNumber = 1,

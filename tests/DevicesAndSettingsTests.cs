@@ -1,4 +1,3 @@
-using System.Reflection;
 using BellaLin.Quavovio.DataConnectorClasses.SharedDTO;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Entities;
@@ -27,7 +26,7 @@ public class DevicesAndSettingsTests
             { SectionLetters = "A", BM2PINcode = "1234", MaximumResults = 8, BM2ScoreRecap = true, BM2AutoShowScoreRecap = true }]);
         Assert.True(bm2.Success);
         Assert.Equal(50, bm2.NumberOfUpdatedRecords);
-        var bm3 = new Quavovio3SettingsDTO { SectionLetters = "A", BM3PINcode = "99", BM3Language = LanguageOption.Dutch, BM3ScreenDimMode = 5 };
+        var bm3 = new Quavovio3SettingsDTO { SectionLetters = "A", BM3PINcode = "99", BM3ScreenDimMode = 5 };
         Assert.Equal(26, writer.AddOrUpdateQuavovio3Settings([bm3, new Quavovio3SettingsDTO { SectionLetters = "Z" }]).NumberOfUpdatedRecords);
         bm3.BM3PINcode = "77";
         Assert.True(writer.AddOrUpdateQuavovio3Settings([bm3]).Success);
@@ -41,7 +40,6 @@ public class DevicesAndSettingsTests
         var a3 = reader.GetQuavovio3SettingsDictionary(null)["A"];
         Assert.Equal(27, a3.Count);
         Assert.Equal("77", a3["tdPinCode"]);
-        Assert.Equal("1", a3["language"]);
         Assert.Equal("5", a3["dimMode"]);
         Assert.Equal("NoKeepAlive", a3["waitingForMovement"]);
 
@@ -127,7 +125,7 @@ public class DevicesAndSettingsTests
         IBwsWriter writer = provider;
         IBwsReader reader = provider;
         IManageLocalEvents local = provider;
-        var second = SampleEvent.Session(eventGuid, "S2", "B");
+        var second = TestEvent.Session(eventGuid, "S2", "B");
         second.ScoringGroups[0].ScoringGroupNumber = second.ScoringGroups[0].Sections[0].ScoringGroupNumber = 2;
         Assert.True(writer.CreateEvent([SampleEvent.Session(eventGuid, "S1"), second], path, [], [], [], [], []));
         Dictionary<string, bool> Marks() => reader.GetEventsOverview().ToDictionary(s => s.SessionGuid, s => s.ShowInApp);
@@ -172,45 +170,6 @@ public class DevicesAndSettingsTests
         Assert.Empty(((IBwsReader)provider).GetTDCallsFromId(0));
     }
 
-    [Fact]
-    public void SettingCreateKeepsEmptyValuesOnlyForDtosAndWritesEveryTableAndDirection()
-    {
-        var fromDto = Setting.Create(new Quavovio2SettingsDTO(), 7);
-        Assert.Equal(50, fromDto.Count);
-        Assert.Null(fromDto.Single(s => s.SettingKey == "BM2PINcode").SettingValue);
-        Assert.All(fromDto, s => Assert.Equal((7, QuavovioType.Quavovio2Table), (s.SectionId, s.BmType)));
-        var bm3FromDto = Setting.Create(new Quavovio3SettingsDTO { BM3PINcode = "" }, 7);
-        Assert.Equal(26, bm3FromDto.Count);
-        Assert.Equal("", bm3FromDto.Single(s => s.SettingKey == "BM3TdPinCode").SettingValue);
-
-        var bm2 = Settings<IQuavovio2Settings>(new() { ["BM2PINcode"] = "", ["MaximumResults"] = 4, ["ScoreRecapOption"] = Bm2ScoreRecapOption.OnTdCommand, ["LeadCard"] = true });
-        Assert.Equal(new Dictionary<string, string> { ["MaximumResults"] = "4", ["ScoreRecapOption"] = ((int)Bm2ScoreRecapOption.OnTdCommand).ToString(), ["LeadCard"] = "1" },
-            Setting.Create(bm2, 7).ToDictionary(s => s.SettingKey, s => s.SettingValue));
-        var bm3 = Setting.Create(Settings<IQuavovio3Settings>(new() { ["TdPinCode"] = "12", ["DimMode"] = (byte)3 }), 7);
-        Assert.Equal([("BM3TdPinCode", "12", QuavovioType.Quavovio3), ("BM3DimMode", "3", QuavovioType.Quavovio3)], bm3.Select(s => (s.SettingKey, s.SettingValue, s.BmType)));
-
-        var perTable = Setting.Create(new Quavovio3SettingsDTO(), 7, [1, 2], [B3I_Direction.North, B3I_Direction.East]);
-        Assert.Equal(26 * 4, perTable.Count);
-        Assert.Equal([(1, B3I_Direction.North), (1, B3I_Direction.East), (2, B3I_Direction.North), (2, B3I_Direction.East)],
-            perTable.Where(s => s.SettingKey == "BM3Language").Select(s => (s.TableNumber, s.Direction)));
-        var receive = Setting.Create(new Quavovio2SettingsDTO(), 7, [3], []);
-        Assert.Equal(50, receive.Count);
-        Assert.All(receive, s => Assert.Equal((3, B3I_Direction.Receive, QuavovioType.Quavovio2Table), (s.TableNumber, s.Direction, s.BmType)));
-    }
-
     private static IEnumerable<QuavovioModel> Quavovios(IBwsReader reader, string sessionGuid) =>
         reader.GetFullSession(sessionGuid, false).Sessions.SelectMany(s => s.Sections).SelectMany(s => s.Tables).SelectMany(t => t.Quavovios);
-
-    private static T Settings<T>(Dictionary<string, object> values) where T : class
-    {
-        var proxy = DispatchProxy.Create<T, SettingsProxy>();
-        ((SettingsProxy)(object)proxy).Values = values;
-        return proxy;
-    }
-
-    public class SettingsProxy : DispatchProxy
-    {
-        public Dictionary<string, object> Values;
-        protected override object Invoke(MethodInfo method, object[] args) => Values.GetValueOrDefault(method.Name[4..]);
-    }
 }

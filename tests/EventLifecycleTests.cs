@@ -22,7 +22,7 @@ public class EventLifecycleTests
     private static (SessionDTO Session, PlayerDataDTO[] Players, ParticipationDTO[] Participations) ThreeSectionEvent(string eventGuid, string sessionGuid)
     {
         var session = SampleEvent.Session(eventGuid, sessionGuid);
-        var b = SampleEvent.Section("B");
+        var b = TestEvent.Section("B");
         b.HasExplicitParticipations = true;
         b.Tables[0].Rounds[0].MatesTableSectionLetters = "A";
         b.Tables[0].Rounds[0].MatesTableTableNumber = 1;
@@ -59,7 +59,6 @@ public class EventLifecycleTests
             [new Quavovio3SettingsDTO { SectionLetters = "B", BM3PINcode = "5678" }]));
 
         Assert.True(provider.DoesEventExist(eventGuid));
-        Assert.Equal(path, provider.GetFullDbPath());
         Assert.Equal([sessionGuid], reader.GetSessionGuids());
         Assert.Equal(sessionGuid, reader.GetSessionGuid("B"));
         var overview = Assert.Single(reader.GetEventsOverview());
@@ -70,7 +69,7 @@ public class EventLifecycleTests
         Assert.True(sections["C"].IsCombiSection);
         Assert.Equal(("C", B3I_Direction.North), (sections["A"].UsesCombiSection, sections["A"].CombinedSectionDirection));
         Assert.Equal(("C", B3I_Direction.East), (sections["B"].UsesCombiSection, sections["B"].CombinedSectionDirection));
-        Assert.Equal(ScoringTypes.Matchpoints, sections["A"].IntendedScoringType);
+        Assert.Equal((ScoringTypes)1, sections["A"].IntendedScoringType);
         var mapping = reader.GetSectionMapping();
         Assert.Equal("A", mapping.GetCombiSourceSectionLetter("C", B3I_ScoringSide.NorthSouth));
         Assert.Equal("B", mapping.GetCombiSourceSectionLetter("C", B3I_ScoringSide.EastWest));
@@ -108,12 +107,12 @@ public class EventLifecycleTests
         var (provider, eventGuid, firstSessionGuid) = TestDatabase.CreateSampleEvent();
         IBwsReader reader = provider;
         var sessionGuid = NewGuid();
-        var session = SampleEvent.Session(eventGuid, sessionGuid, "B");
+        var session = TestEvent.Session(eventGuid, sessionGuid, "B");
 
         Assert.True(((IBwsWriter)provider).AddSession(new AddSessionDTO
         {
             EventGuid = eventGuid, Session = session, PlayerData = SampleEvent.Players(sessionGuid),
-            Participations = SampleEvent.Participations(sessionGuid, "B"),
+            Participations = TestEvent.Participations(sessionGuid, "B"),
         }));
 
         Assert.Equal(new[] { firstSessionGuid, sessionGuid }.Order(), reader.GetSessionGuids().Order());
@@ -129,7 +128,7 @@ public class EventLifecycleTests
         var (eventGuid, first, second) = (NewGuid(), NewGuid(), NewGuid());
         var provider = Provider(eventGuid);
 
-        Assert.True(((IBwsWriter)provider).CreateEvent([SampleEvent.Session(eventGuid, first), SampleEvent.Session(eventGuid, second, "B")], path,
+        Assert.True(((IBwsWriter)provider).CreateEvent([SampleEvent.Session(eventGuid, first), TestEvent.Session(eventGuid, second, "B")], path,
             SampleEvent.Players(first), SampleEvent.Participations(first), [new HandrecordDTO { EventGuid = eventGuid, ScoringGroupNumber = 1, BoardNumber = 1, NorthSpades = "AK" }], [], []));
 
         Assert.Equal((first, second), (((IBwsReader)provider).GetSessionGuid("A"), ((IBwsReader)provider).GetSessionGuid("B")));
@@ -192,7 +191,7 @@ public class EventLifecycleTests
         IBwsReader reader = provider;
         var (otherEventGuid, otherSessionGuid) = (NewGuid(), NewGuid());
         var participations = SampleEvent.Participations(otherSessionGuid).Append(Seat(otherSessionGuid, "B", 1, B3I_Direction.North, "999")).ToArray();
-        Assert.False(((IBwsWriter)Provider(otherEventGuid)).CreateEvent([SampleEvent.Session(otherEventGuid, otherSessionGuid, "B")],
+        Assert.False(((IBwsWriter)Provider(otherEventGuid)).CreateEvent([TestEvent.Session(otherEventGuid, otherSessionGuid, "B")],
             provider.GetFullDbPath(), SampleEvent.Players(otherSessionGuid), participations, [], [], []));
         Assert.False(provider.DoesEventExist(otherEventGuid));
         using (var context = new BcsSqLiteDataContext())

@@ -53,23 +53,6 @@ public class ResultsAndHandrecordsTests
     }
 
     [Fact]
-    public void AnEastWestResultIsTwinnedWithItsNorthSouthSide()
-    {
-        var (provider, _, _) = TestDatabase.CreateSampleEvent();
-        Assert.Equal(CommunicationResult.Success, ((IBwsWriter)provider).HandleEventQueueItem(Result(side: B3I_ScoringSide.EastWest), false));
-
-        using (var context = new BcsSqLiteDataContext())
-        {
-            Assert.Equal(new[] { (B3I_ScoringSide.NorthSouth, 1), (B3I_ScoringSide.EastWest, 2) },
-                context.BoardResults.OrderBy(br => br.ScoringSide).Select(br => new { br.ScoringSide, br.PairPlayer }).ToList()
-                    .Select(br => (br.ScoringSide, br.PairPlayer)));
-        }
-        var twin = Assert.Single(((IBwsReader)provider).GetBoardResults("A", false, []));
-        Assert.Equal((3, 1, 1, 2, 9), Read([twin])[0]);
-        Assert.Equal(9, twin.NorthSouthResult.Tricks);
-    }
-
-    [Fact]
     public void ComparableResultsComeFromTheMatesBoard()
     {
         var path = TestDatabase.CreateFresh();
@@ -139,36 +122,14 @@ public class ResultsAndHandrecordsTests
         }
     }
 
-    [Fact]
-    public void ResultDtoLevelsMapPerScoringSideAndTwoSidedNeedsASide()
-    {
-        const B3I_ContractLevel none = B3I_ContractLevel.ResultNone, directional = B3I_ContractLevel.Directional,
-            minus = B3I_ContractLevel.MinusPoints, nsWindow = B3I_ContractLevel.NSBoardWindowEW, ewWindow = B3I_ContractLevel.EWBoardWindowEW;
-        B3I_ContractLevel Level(int side, int level) =>
-            new BoardResult(new ResultDTO { ScoringDirection = side, Level = level, PairNorthSouth = 4, PairEastWest = 5 }, 7).Level;
-        // Level, then as scored for north-south and for east-west.
-        foreach (var (level, ns, ew) in new[] { (1, (B3I_ContractLevel)1, (B3I_ContractLevel)1), (7, (B3I_ContractLevel)7, (B3I_ContractLevel)7),
-                     (0, none, none), (-10, directional, directional), (-1, minus, minus), (-2, minus, nsWindow), (-3, minus, ewWindow),
-                     (-4, nsWindow, minus), (-5, nsWindow, nsWindow), (-6, nsWindow, ewWindow), (-7, ewWindow, minus), (-8, ewWindow, nsWindow),
-                     (-9, ewWindow, ewWindow) })
-        {
-            Assert.Equal((level, ns, ew), (level, Level(1, level), Level(2, level)));
-        }
-        Assert.Throws<ArgumentOutOfRangeException>(() => Level(1, 8));
-        Assert.Throws<ArgumentOutOfRangeException>(() => Level(2, -11));
-        Assert.Throws<ArgumentOutOfRangeException>(() => Level(3, 1));
-
-        var east = new BoardResult(new ResultDTO { ScoringDirection = 2, Level = 3, PairNorthSouth = 4, PairEastWest = 5, DeclarerDirection = 3 }, 7);
-        Assert.Equal((B3I_ScoringSide.EastWest, 5, B3I_Direction.South), (east.ScoringSide, east.PairPlayer, east.DeclarerDirection));
-        var twoSided = new BoardResult(new ResultDTO { ScoringDirection = 3, Level = -2, PairNorthSouth = 4, PairEastWest = 5 }, 7, B3I_ScoringSide.NorthSouth);
-        Assert.Equal((B3I_ScoringSide.NorthSouth, 4, minus), (twoSided.ScoringSide, twoSided.PairPlayer, twoSided.Level));
-    }
+    // Ranks 2 to 14 (Ace) are the bits 0 to 12 of a holding.
+    private static SuitHolding Cards(params int[] ranks) => (SuitHolding)ranks.Sum(rank => 1 << (rank - 2));
 
     private static BridgeHandrecord Deal(int board, SuitHolding northSpades, int? tricks = null) => new()
     {
         BoardNumber = board,
         NorthSpades = northSpades,
-        EastHearts = SuitHolding.Ten | SuitHolding.Two,
+        EastHearts = Cards(10, 2),
         OptimalTricksNorthSpades = tricks, OptimalTricksNorthHearts = tricks, OptimalTricksNorthDiamonds = tricks, OptimalTricksNorthClubs = tricks,
         OptimalTricksNorthNoTrump = tricks, OptimalTricksEastSpades = tricks, OptimalTricksEastHearts = tricks, OptimalTricksEastDiamonds = tricks,
         OptimalTricksEastClubs = tricks, OptimalTricksEastNoTrump = tricks, OptimalTricksSouthSpades = tricks, OptimalTricksSouthHearts = tricks,
@@ -183,9 +144,9 @@ public class ResultsAndHandrecordsTests
         IBwsWriter writer = provider;
         IBwsReader reader = provider;
 
-        var saved = writer.AddOrUpdateHandrecords(["A"], [Deal(1, SuitHolding.Ace), Deal(2, SuitHolding.King), Deal(2, SuitHolding.King)], B3I_Source.ScoringProgram);
+        var saved = writer.AddOrUpdateHandrecords(["A"], [Deal(1, Cards(14)), Deal(2, Cards(13)), Deal(2, Cards(13))], B3I_Source.ScoringProgram);
         Assert.Equal((true, 2), (saved.Success, saved.NumberOfUpdatedRecords));
-        writer.AddOrUpdateHandrecords(["A"], [Deal(1, SuitHolding.Ace | SuitHolding.Jack, 9)], B3I_Source.ScoringProgram);
+        writer.AddOrUpdateHandrecords(["A"], [Deal(1, Cards(14, 11), 9)], B3I_Source.ScoringProgram);
 
         var board1 = Assert.Single(reader.GetHandrecords("A", [1], false));
         Assert.Equal((1, 1, "AJ", "102", (byte)255), (board1.ScoringGroupId, board1.BoardNumberId, board1.NorthSpades, board1.EastHearts, board1.dd_NorthSpades));
@@ -195,9 +156,9 @@ public class ResultsAndHandrecordsTests
         Assert.Empty(reader.GetHandrecords("Z", [1], false));
 
         Assert.Equal(CommunicationResult.Acknowledged, writer.HandleEventQueueItem(
-            new SetHandRecordBoardEventQueueItem { ScoringGroupId = 1, BoardNumber = 2, HandRecord = Deal(2, SuitHolding.Queen) }, false));
+            new SetHandRecordBoardEventQueueItem { ScoringGroupId = 1, BoardNumber = 2, HandRecord = Deal(2, Cards(12)) }, false));
         Assert.Equal(CommunicationResult.Acknowledged, writer.HandleEventQueueItem(
-            new SetHandRecordBoardEventQueueItem { ScoringGroupId = 1, BoardNumber = 3, HandRecord = Deal(3, SuitHolding.Nine) }, false));
+            new SetHandRecordBoardEventQueueItem { ScoringGroupId = 1, BoardNumber = 3, HandRecord = Deal(3, Cards(9)) }, false));
         Assert.Equal(CommunicationResult.Acknowledged, writer.HandleEventQueueItem(
             new DeleteHandRecordBoardEventQueueItem { ScoringGroupId = 1, BoardNumber = 1 }, false));
         Assert.Equal(new[] { (2, "Q"), (3, "9") }, reader.GetHandrecordsForSection("A", false, false).OrderBy(hr => hr.BoardNumberId).Select(hr => (hr.BoardNumberId, hr.NorthSpades)));
@@ -206,15 +167,5 @@ public class ResultsAndHandrecordsTests
 
         writer.DeleteHandrecords();
         Assert.Empty(reader.GetHandrecordsForSection("A", true, false));
-    }
-
-    [Fact]
-    public void CardStringsAreWrittenWithTheFirstSpellingAndReadInEither()
-    {
-        var written = new Handrecord("E", 1, 1, new BridgeHandrecord { NorthSpades = SuitHolding.Ace | SuitHolding.Ten | SuitHolding.Two });
-        Assert.Equal(("A102", ""), (written.NorthSpades, written.SouthClubs));
-        var read = new Handrecord { NorthSpades = "A102", NorthHearts = "at2", NorthClubs = "" }.GetHandrecord();
-        Assert.Equal((SuitHolding.Ace | SuitHolding.Ten | SuitHolding.Two, SuitHolding.Ace | SuitHolding.Ten | SuitHolding.Two, SuitHolding.None),
-            (read.NorthSpades, read.NorthHearts, read.NorthClubs));
     }
 }

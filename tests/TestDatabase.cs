@@ -1,3 +1,4 @@
+using BellaLin.Quavovio.DataConnectorClasses.SharedDTO;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
 using Example;
 
@@ -31,5 +32,31 @@ public static class TestDatabase
         Assert.True(((Quavovio3.Infrastructure.Interfaces.IBwsWriter)provider).CreateEvent([SampleEvent.Session(eventGuid, sessionGuid)], path,
             SampleEvent.Players(sessionGuid), SampleEvent.Participations(sessionGuid), [], [], []));
         return (provider, eventGuid, sessionGuid);
+    }
+}
+
+/// <summary>The example's session, section and seats under other section letters.</summary>
+public static class TestEvent
+{
+    public static SessionDTO Session(string eventGuid, string sessionGuid, string letters)
+    {
+        var session = SampleEvent.Session(eventGuid, sessionGuid);
+        session.ScoringGroups[0].Sections = [Section(letters)];
+        return session;
+    }
+
+    public static SectionDTO Section(string letters)
+    {
+        var section = SampleEvent.Session(null, null).ScoringGroups[0].Sections[0];
+        section.Letters = letters;
+        Array.ForEach(section.Tables, table => table.SectionLetters = letters);
+        return section;
+    }
+
+    public static ParticipationDTO[] Participations(string sessionGuid, string letters)
+    {
+        var seats = SampleEvent.Participations(sessionGuid);
+        Array.ForEach(seats, seat => seat.SectionLetters = letters);
+        return seats;
     }
 }

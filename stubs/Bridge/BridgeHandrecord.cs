@@ -1,24 +1,11 @@
 // Stands in for outside code: the maker's bridge library (BellaLin.Bridge.Net5).
 namespace BellaLin.Bridge.Net5.Domain;
 
-/// <summary>The cards one player holds in one suit: one flag per rank, Ace highest; None = void.</summary>
+/// <summary>The cards one player holds in one suit: one flag per rank, bit 0 the Two up to bit 12 the Ace; None = void.</summary>
 [Flags]
 public enum SuitHolding
 {
     None = 0,
-    Two = 1 << 0,
-    Three = 1 << 1,
-    Four = 1 << 2,
-    Five = 1 << 3,
-    Six = 1 << 4,
-    Seven = 1 << 5,
-    Eight = 1 << 6,
-    Nine = 1 << 7,
-    Ten = 1 << 8,
-    Jack = 1 << 9,
-    Queen = 1 << 10,
-    King = 1 << 11,
-    Ace = 1 << 12
 }
 
 /// <summary>A deal with its board number and optional double-dummy tricks; equal by value.</summary>

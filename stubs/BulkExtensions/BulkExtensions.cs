@@ -12,7 +12,7 @@ namespace EFCore.BulkExtensions;
 /// keys and value conversions come from the context's model, so rows read back as SaveChanges would store them.
 /// Each call runs in one transaction (or a savepoint of the context's current one): all rows or none.
 /// </summary>
-public static class DbContextBulkExtensions
+public static class BulkInsertExtensions
 {
     private enum Operation
     {

@@ -135,18 +135,10 @@ public enum WinnersType
 public enum ScoringTypes
 {
     UnknownOrNotRelevant = 0,
-    Matchpoints = 1,
-    Imps = 2,
-    Butler = 3,
-    Cross = 4,
-    Total = 5,
 }
 
 public enum GameTypes
 {
-    Pairs = 0,
-    Teams = 1,
-    Individual = 2,
     MAX = 3,
 }
 
@@ -171,8 +163,6 @@ public enum TDCallStatus
 
 public enum SuspicionLevel
 {
-    NotSuspicious = 0,
-    Suspicious = 1,
     SuspicionAllayed = 2,
 }
 

@@ -30,7 +30,7 @@ public class ExternalPlayerDataBaseCommunicator : IExternalPlayerDataCommunicati
     /// <param name="getExternalPlayerDataFilePath">Gives the register's file path; asked again on every lookup.</param>
     public ExternalPlayerDataBaseCommunicator(Func<string> getExternalPlayerDataFilePath)
     {
-        _getExternalPlayerDataFilePath = getExternalPlayerDataFilePath ?? throw new ArgumentNullException(nameof(getExternalPlayerDataFilePath));
+        _getExternalPlayerDataFilePath = getExternalPlayerDataFilePath;
     }
 
     public PlayerModel GetPlayer(int playerNumber)

@@ -45,9 +45,9 @@ public static class FrameworkExtensions
     public static TValue SafeGet<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key) =>
         dictionary != null && key is not null && dictionary.TryGetValue(key, out var value) ? value : default;
 
-    /// <summary>The smallest selected value, or 0 for an empty (or null) sequence.</summary>
+    /// <summary>The smallest selected value, or 0 for an empty sequence.</summary>
     public static int MinOrDefault<T>(this IEnumerable<T> source, Func<T, int> selector) =>
-        source == null ? 0 : source.Select(selector).DefaultIfEmpty(0).Min();
+        source.Select(selector).DefaultIfEmpty(0).Min();
 
     /// <summary>Skips null elements (deferred).</summary>
     public static IEnumerable<T> ThatAreNotNothing<T>(this IEnumerable<T> source) where T : class =>

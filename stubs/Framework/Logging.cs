@@ -8,10 +8,7 @@ namespace BellaLin.Framework.Net5.Logging;
 
 public enum LogLevel
 {
-    Debug,
-    Info,
-    Warn,
-    Error
+    Debug
 }
 
 /// <summary>Hands out one named logger per name; the loggers write to <see cref="Trace"/>.</summary>
@@ -24,24 +21,14 @@ public static class LoggingProvider
 
     private sealed class TraceLogger(string name) : ILoggingService
     {
-        public void Debug(string message) => Write(LogLevel.Debug, message);
-        public void Info(string message) => Write(LogLevel.Info, message);
-        public void Warn(string message) => Write(LogLevel.Warn, message);
-        public void Error(string message) => Write(LogLevel.Error, message);
-        public void Error(Exception exception) => Write(LogLevel.Error, exception?.ToString());
-        public void Error(Exception exception, string message) => Write(LogLevel.Error, message + Environment.NewLine + exception);
+        public void Debug(string message) => Trace.WriteLine(Line("Debug", message));
+        public void Info(string message) => Trace.TraceInformation(Line("Info", message));
+        public void Warn(string message) => Trace.TraceWarning(Line("Warn", message));
+        public void Error(string message) => Trace.TraceError(Line("Error", message));
+        public void Error(Exception exception) => Error(exception?.ToString());
+        public void Error(Exception exception, string message) => Error(message + Environment.NewLine + exception);
 
-        private void Write(LogLevel level, string message)
-        {
-            var line = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{level}] {name}: {message}";
-            switch (level)
-            {
-                case LogLevel.Error: Trace.TraceError(line); break;
-                case LogLevel.Warn: Trace.TraceWarning(line); break;
-                case LogLevel.Info: Trace.TraceInformation(line); break;
-                default: Trace.WriteLine(line); break;
-            }
-        }
+        private string Line(string level, string message) => $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{level}] {name}: {message}";
     }
 }
 
@@ -59,7 +46,7 @@ public class CompositeLogger(params ILoggingService[] loggers) : ILoggingService
 }
 
 /// <summary>
-/// Logs the time between <see cref="Start"/> and <see cref="Stop"/> at a fixed level. Starts are kept per
+/// Logs the time between <see cref="Start"/> and <see cref="Stop"/> at <paramref name="level"/>, always Debug. Starts are kept per
 /// async flow on a stack, so one instance serves concurrent and nested calls; it never throws.
 /// </summary>
 public class PerformanceLogger(ILoggingService logger, LogLevel level)
@@ -77,13 +64,7 @@ public class PerformanceLogger(ILoggingService logger, LogLevel level)
             _starts.Value = starts.IsEmpty ? starts : starts.Pop();
             var message = $"{(dataProvider == null ? "" : dataProvider + ".")}{methodName}: {elapsed}" +
                           (string.IsNullOrEmpty(additionalInfo) ? "" : $" ({additionalInfo})");
-            switch (level)
-            {
-                case LogLevel.Error: logger?.Error(message); break;
-                case LogLevel.Warn: logger?.Warn(message); break;
-                case LogLevel.Info: logger?.Info(message); break;
-                default: logger?.Debug(message); break;
-            }
+            logger?.Debug(message);
         }
         catch (Exception exception)
         {

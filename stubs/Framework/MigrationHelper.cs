@@ -15,11 +15,7 @@ public static class MigrationHelper
     {
         try
         {
-            var dataSource = new SqliteConnectionStringBuilder(connection.ConnectionString).DataSource;
-            if (dataSource != ":memory:")
-            {
-                FileExtensions.EnsureBaseDirectory(dataSource);
-            }
+            FileExtensions.EnsureBaseDirectory(new SqliteConnectionStringBuilder(connection.ConnectionString).DataSource);
             if (connection.State != System.Data.ConnectionState.Open)
             {
                 connection.Open();

@@ -16,7 +16,6 @@ public class BoardResultModel : Model
     {
         TickId = timestamp;
         TimeStamp = new DateTime(timestamp);
-        DeviceId = deviceId;
         SectionLetterId = sectionLetters;
         TableNumberId = tableNumber;
         RoundId = roundNumber;
@@ -28,7 +27,7 @@ public class BoardResultModel : Model
 
     /// <summary>A complete result as entered at a table.</summary>
     public BoardResultModel(SaveBoardResultEventQueueItem item)
-        : this(item.TimeStamp.Ticks, item.DeviceId, item.SectionLetters, item.TableNumber, item.RoundNumber, item.BoardNumber, item.ScoringSide,
+        : this(item.TimeStamp.Ticks, 0, item.SectionLetters, item.TableNumber, item.RoundNumber, item.BoardNumber, item.ScoringSide,
             B3I_Source.BWS, false)
     {
         PairPlayer = item.ScoringSide == B3I_ScoringSide.NorthSouth ? item.PairNorthSouth : item.PairEastWest;
@@ -48,7 +47,6 @@ public class BoardResultModel : Model
     public int TableNumberId { get; }
     public int RoundId { get; }
     public int BoardId { get; }
-    public int DeviceId { get; }
     public B3I_Source Source { get; }
     public long TickId { get; }
     public SuspicionLevel SuspicionLevel { get; private set; }
@@ -81,7 +79,7 @@ public class BoardResultModel : Model
     /// </summary>
     public BoardResultModel GetInvertedClone(BoardResultModel opponent, bool includeContract, bool includeSuspicionLevel)
     {
-        var clone = new BoardResultModel(TickId, DeviceId, SectionLetterId, TableNumberId, RoundId, BoardId, ScoringSide.Opposite(), Source, false)
+        var clone = new BoardResultModel(TickId, 0, SectionLetterId, TableNumberId, RoundId, BoardId, ScoringSide.Opposite(), Source, false)
         {
             TimeStamp = TimeStamp,
             Complete = Complete,
@@ -115,14 +113,8 @@ public static class BoardResultListModel
     /// <summary>Makes the two results each other's opponent.</summary>
     public static void CoupleOpponents(BoardResultModel northSouth, BoardResultModel eastWest)
     {
-        if (northSouth != null)
-        {
-            northSouth.Opponent = eastWest;
-        }
-        if (eastWest != null)
-        {
-            eastWest.Opponent = northSouth;
-        }
+        northSouth.Opponent = eastWest;
+        eastWest.Opponent = northSouth;
     }
 }
 
@@ -133,7 +125,7 @@ public class TwinnedBoardResult
     {
         NorthSouthResult = northSouthResult;
         EastWestResult = eastWestResult;
-        BoardNumber = (northSouthResult ?? eastWestResult)?.BoardId ?? 0;
+        BoardNumber = northSouthResult.BoardId;
     }
 
     public BoardResultModel NorthSouthResult { get; }
@@ -144,8 +136,7 @@ public class TwinnedBoardResult
     public static List<TwinnedBoardResult> CreateFromLinkedPairs(List<BoardResultModel> results)
     {
         var twins = new List<TwinnedBoardResult>();
-        foreach (var board in (results ?? new List<BoardResultModel>()).Where(result => result != null)
-                     .GroupBy(result => (result.SectionLetterId, result.TableNumberId, result.RoundId, result.BoardId)))
+        foreach (var board in results.GroupBy(result => (result.SectionLetterId, result.TableNumberId, result.RoundId, result.BoardId)))
         {
             var northSouth = board.Where(result => result.ScoringSide == B3I_ScoringSide.NorthSouth).ToList();
             var eastWest = board.Where(result => result.ScoringSide == B3I_ScoringSide.EastWest).ToList();

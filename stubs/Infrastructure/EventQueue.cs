@@ -54,7 +54,6 @@ public record SaveBoardResultEventQueueItem : EventQueueItem
     public int TableNumber { get; init; }
     public int RoundNumber { get; init; }
     public int BoardNumber { get; init; }
-    public int DeviceId { get; init; }
     public B3I_ScoringSide ScoringSide { get; init; }
     public int PairNorthSouth { get; init; }
     public int PairEastWest { get; init; }

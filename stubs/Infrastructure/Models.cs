@@ -99,11 +99,8 @@ public class ParticipationModel
     public static string GeneratedNumber(string sectionLetters, int tableNumber, int roundNumber, B3I_Direction position) =>
         string.Create(CultureInfo.InvariantCulture, $"{GeneratedPrefix}{sectionLetters}-{tableNumber}-{roundNumber}-{(int)position}");
 
-    public static string GeneratedNumber(ParticipationModel participation)
-    {
-        ArgumentNullException.ThrowIfNull(participation);
-        return GeneratedNumber(participation.SectionLetterId, participation.TableNumberId, participation.RoundId, participation.Position);
-    }
+    public static string GeneratedNumber(ParticipationModel participation) =>
+        GeneratedNumber(participation.SectionLetterId, participation.TableNumberId, participation.RoundId, participation.Position);
 
     public override string ToString() => $"{SectionLetterId}-{TableNumberId}-{RoundId}-{Position} ({PlayerNumberId})";
 }
@@ -169,7 +166,7 @@ public class SectionModelMapping
 
     public SectionModelMapping(IEnumerable<SectionModel> sections)
     {
-        _sections = sections?.Where(section => section != null).ToList() ?? new List<SectionModel>();
+        _sections = sections.ToList();
     }
 
     /// <summary>Letters of the section whose North-South (side NorthSouth) or East-West (side EastWest) pairs play in the combi section; null when none.</summary>
@@ -280,15 +277,9 @@ public class BoardModel
 {
     public BoardModel(string sectionLetters, int tableNumber, int roundNumber, List<int> boardNumbers)
     {
-        SectionLetters = sectionLetters;
-        TableNumber = tableNumber;
-        RoundNumber = roundNumber;
-        BoardNumbers = boardNumbers ?? new List<int>();
+        BoardNumbers = boardNumbers;
     }
 
-    public string SectionLetters { get; }
-    public int TableNumber { get; }
-    public int RoundNumber { get; }
     public List<int> BoardNumbers { get; }
     public List<TwinnedBoardResult> BoardResults { get; set; } = new();
 }

@@ -92,52 +92,31 @@ public class Quavovio3SettingsDTO : QuavovioSettingsDTO
 
 public enum ToggleOption
 {
-    Off = 0,
-    On = 1,
 }
 
 /// <summary>Who gets to see an item.</summary>
 public enum VisibilityOption
 {
-    None = 0,
-    Own = 1,
-    All = 2,
 }
 
 /// <summary>Whether an entry is asked for.</summary>
 public enum EntryOption
 {
-    None = 0,
-    Optional = 1,
-    Mandatory = 2,
 }
 
 /// <summary>When a hand record is entered.</summary>
 public enum MomentOption
 {
-    Never = 0,
-    BeforePlay = 1,
-    AfterPlay = 2,
 }
 
 public enum NameSourceOption
 {
-    ScoringProgram = 0,
-    PlayerDatabase = 1,
-    Manual = 2,
 }
 
 public enum ScoreKindOption
 {
-    Points = 0,
-    Imps = 1,
-    Percentage = 2,
 }
 
 public enum LanguageOption
 {
-    English = 0,
-    Dutch = 1,
-    French = 2,
-    German = 3,
 }
