@@ -77,7 +77,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider  : IBwsReader, IBwsWri
             var createdTables = AddTablesAndRounds(ctx, sections, sectionDtos, sectionId4SectionLetters).Item2;
             
             var players = new List<Player>();
-            foreach (var pDto in playerDataDtos.Where(pd => !pd.PlayerNumber.IsNullOrWhiteSpace()).DistinctBy(pd=>pd.PlayerNumber))
+            foreach (var pDto in playerDataDtos.Where(pd => !pd.PlayerNumber.IsNullOrWhiteSpace()).DistinctBy(pd=>(pd.SessionGuid, pd.PlayerNumber)))
             {
                 var player = new Player(pDto);
 

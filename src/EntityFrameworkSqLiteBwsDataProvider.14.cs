@@ -201,13 +201,13 @@ public partial class EntityFrameworkSqLiteBwsDataProvider :
                 return CommunicationResult.NotAcknowledged;
             }
             
-            // At most one open call per table and round: an existing call that is not cancelled
+            // At most one open call per table and round: an existing call that is still started
             // makes the new one a no-op that is still acknowledged.
             if (context.TdCalls
                 .Any(c => c.SectionId == sectionId
                           && c.TableNumber == callTDEventQueueItem.TableNumber
                           && c.RoundNumber == callTDEventQueueItem.RoundNumber
-                          && c.Status != TDCallStatus.Cancelled))
+                          && c.Status == TDCallStatus.Started))
             {
                 return CommunicationResult.Acknowledged;
             }

@@ -226,7 +226,7 @@ namespace BellaLin.Quavovio.EfSqLiteDataProvider
             {
                 _performanceLogger.Start();
                 using BcsSqLiteDataContext dbContext = new BcsSqLiteDataContext();
-                List<(int sectionId, string letter, int seats, WinnersType winnersType)> sectionIds = GetSectionPropertiessForScoringGroups(dbContext, _currentEventGuid);
+                List<(int sectionId, string letter, WinnersType winnersType)> sectionIds = GetSectionIdsForSession(dbContext, sessionGuid);
                 Dictionary<string, Dictionary<(int, B3I_Direction), PlayerModel>> results = new();
 
                 foreach (var sectionId in sectionIds)

@@ -115,9 +115,8 @@ namespace BellaLin.Quavovio.EfSqLiteDataProvider
 				// operation below returns early on that value.
 				int sectionId = GetSectionIdForLetter(context, sectionLetters);
 				if (sectionId == 0) return ResultCode.UnknownItemRequested;
-				// Every Quavovio in the section is set to disconnected. tableNumbers is not used
-				// to filter, so passing {3} still logs off all tables in that section.
-				GetQuavovios(context, sectionId).ForEach(bm => bm.ConnectionState = false);
+				// Only the Quavovios of the given tables are set to disconnected.
+				tableNumbers.SelectMany(tableNumber => GetQuavovios(context, sectionId, tableNumber)).ToList().ForEach(bm => bm.ConnectionState = false);
 				context.SaveChanges();
 				return ResultCode.Success;
 			}

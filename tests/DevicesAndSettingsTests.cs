@@ -117,6 +117,29 @@ public class DevicesAndSettingsTests
     }
 
     [Fact]
+    public async Task LoggingOffATableLeavesTheOtherTablesConnected()
+    {
+        var (provider, _, sessionGuid) = TestDatabase.CreateSampleEvent();
+        IBwsWriter writer = provider;
+        writer.HandleEventQueueItem(new ConnectEventQueueItem { SectionLetters = "A", TableNumber = 1 }, false);
+        writer.HandleEventQueueItem(new ConnectEventQueueItem { SectionLetters = "A", TableNumber = 2 }, false);
+        Assert.Equal(ResultCode.Success, await ((ITableManagement)provider).LogOffTablesAsync("A", [1]));
+        Assert.Equal([false, true], Quavovios(provider, sessionGuid).OrderBy(q => q.TableNumberId).Select(q => q.ConnectedState));
+    }
+
+    [Fact]
+    public async Task ATableCallsTheTdAgainAfterTheTdResetItsCall()
+    {
+        var (provider, _, _) = TestDatabase.CreateSampleEvent();
+        IBwsWriter writer = provider;
+        var item = new CallTDEventQueueItem { SectionLetters = "A", TableNumber = 2, RoundNumber = 1, QuavovioDirection = B3I_Direction.NorthSouth };
+        writer.HandleEventQueueItem(item, false);
+        Assert.Equal(ResultCode.Success, await ((ITableManagement)provider).ResetTDCallAsync("A", 2));
+        Assert.Equal(CommunicationResult.Acknowledged, writer.HandleEventQueueItem(item, false));
+        Assert.Equal([TDCallStatus.DeletedByTD, TDCallStatus.Started], ((IBwsReader)provider).GetTDCallsFromId(0).Select(c => c.Status));
+    }
+
+    [Fact]
     public async Task CloudUploadAndHybridPlayMarksAreStoredPerSessionAndSection()
     {
         var path = TestDatabase.CreateFresh();

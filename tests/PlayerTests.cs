@@ -161,6 +161,28 @@ public class PlayerTests
         Assert.Equal(new[] { "101", "103" }, reader.GetParticipationsForRound("A", 1, 2).Select(p => p.PlayerNumberId).Order());
     }
 
+    /// <summary>Sessions S1 (section A) and S2 (section B), each seating players 101 to 104 at table 1.</summary>
+    private static IBwsReader TwoSessions()
+    {
+        var path = TestDatabase.CreateFresh();
+        var eventGuid = Guid.NewGuid().ToString("N");
+        var provider = new EntityFrameworkSqLiteBwsDataProvider(eventGuid, () => false, () => null);
+        var second = TestEvent.Session(eventGuid, "S2", "B");
+        second.ScoringGroups[0].ScoringGroupNumber = second.ScoringGroups[0].Sections[0].ScoringGroupNumber = 2;
+        Assert.True(((IBwsWriter)provider).CreateEvent([Example.SampleEvent.Session(eventGuid, "S1"), second], path,
+            [.. Example.SampleEvent.Players("S1"), .. Example.SampleEvent.Players("S2")],
+            [.. Example.SampleEvent.Participations("S1"), .. TestEvent.Participations("S2", "B")], [], [], []));
+        return provider;
+    }
+
+    [Fact]
+    public void PlayersPerSectionHoldOnlyTheSectionsOfTheGivenSession() =>
+        Assert.Equal(["A"], TwoSessions().GetPlayersPerSection("S1").Keys);
+
+    [Fact]
+    public void APlayerInTwoSessionsIsStoredAndSeatedInBoth() =>
+        Assert.Equal(new[] { "101", "102", "103", "104" }, TwoSessions().GetPlayersPerSection("S2")["B"].Values.Select(p => p.PlayerNumberId).Order());
+
     [Fact]
     public void TheExternalRegisterIsCopiedOnlyWhenSwitchedOn()
     {
