@@ -314,7 +314,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider
 				var keys = boardResultModels.Select(model => (SectionId: mapping.SafeGet(model.SectionLetterId).Id,
 													model.TableNumberId,
 													model.RoundId,
-													model.BoardId)).ToList();
+													model.BoardId, model.ScoringSide, model.SuspicionLevel)).ToList();
 
 				var boardResults = new List<BoardResult>();
 				// Each key costs one query. Keys without a stored board result are dropped
@@ -324,9 +324,10 @@ public partial class EntityFrameworkSqLiteBwsDataProvider
 					var boardResult = context.BoardResults.FirstOrDefault(br => br.SectionId == key.SectionId &&
 																				br.TableNumber == key.TableNumberId &&
 																				br.RoundNumber == key.RoundId &&
-																				br.BoardNumber == key.BoardId);
+																				br.BoardNumber == key.BoardId && br.ScoringSide == key.ScoringSide);
 					if (boardResult != null)
 					{
+						boardResult.SuspicionLevel = key.SuspicionLevel;
 						boardResults.Add(boardResult);
 					}
 				}

@@ -120,6 +120,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider
         var ids = sectionIds.Select(t => t.sectionId).ToList();
         List<BoardResult> entities;
         var opponentBoardResults = new Dictionary<(int sectionId, int tableId, int roundId, int boardId, B3I_ScoringSide scoringSide), BoardResult>();
+        var sectionLettersById = includeComparableResults ? GetSectionIdToLettersMappingForScoringGroups(context, _currentEventGuid) : null;
         if (includeComparableResults)
         {
             entities = [];
@@ -177,9 +178,8 @@ public partial class EntityFrameworkSqLiteBwsDataProvider
                              ));
                 if (opponentsResultEntity != null)
                 {
-                    // The mate board's section must also be listed in sectionIds, otherwise Single
-                    // throws.
-                    var otherSectionLetter = sectionIds.Single(t => t.sectionId == opponentsResultEntity.SectionId).sectionLetter;
+                    // The mate board's section may lie outside sectionIds, so its letters come from the event.
+                    var otherSectionLetter = sectionLettersById[opponentsResultEntity.SectionId];
                     var opponentsModel =
                         BM3EntityToModelConverter.ConvertBoardResult(opponentsResultEntity, otherSectionLetter);
                     boardResultModel.CoupleWithComparableResult(opponentsModel);

@@ -187,7 +187,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
         .Where(id => id.scoringGroupNumber == scoringGroupNumber)
         .Select(id => new ValueTuple<int, string>(id.sectionId, id.sectionLetters)).ToList();
 
-      return GetTwinnedResults(context, sectionIds, includeComparableResults);
+      return GetTwinnedResults(context, sectionIds, includeComparableResults).Where(t => boardNumbers == null || boardNumbers.Contains(t.BoardNumber)).ToList();
     }
     catch (Exception ex)
     {
@@ -223,7 +223,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
         .Where(id => id.sectionLetters == sectionLetters)
         .Select(id => new ValueTuple<int, string>(id.sectionId, id.sectionLetters)).ToList();
 
-      return GetTwinnedResults(context, sectionIds, includeComparableResults);
+      return GetTwinnedResults(context, sectionIds, includeComparableResults).Where(t => boardNumbers == null || boardNumbers.Contains(t.BoardNumber)).ToList();
     }
     catch (Exception ex)
     {

@@ -84,7 +84,7 @@ public class ResultsAndHandrecordsTests
     }
 
     [Fact]
-    public async Task ProcessedBoardsTopsAndSuspiciousContractsWorkOnTheStoredResults()
+    public async Task ProcessedBoardsAndTopsWorkOnTheStoredResults()
     {
         var (provider, _, _) = TestDatabase.CreateSampleEvent();
         IBwsWriter writer = provider;
@@ -109,17 +109,57 @@ public class ResultsAndHandrecordsTests
             context.SaveChanges();
         }
         Assert.Equal(0, reader.GetHightestTop("A"));
+    }
 
-        var named = new BoardResultModel(1, 0, "A", 1, 1, 1, B3I_ScoringSide.NorthSouth, B3I_Source.BWS, false);
+    [Fact]
+    public void SuspicionAllayedIsStoredOnTheModelsOwnSide()
+    {
+        var (provider, _, _) = TestDatabase.CreateSampleEvent();
+        IBwsWriter writer = provider;
+        writer.HandleEventQueueItem(Result(1, 1, 1), false);
+        writer.HandleEventQueueItem(Result(1, 2, 3), false);
+        var twins = ((IBwsReader)provider).GetBoardResults("A", false, [1, 3]).OrderBy(t => t.BoardNumber).ToList();
+        twins[0].NorthSouthResult.SetToSuspicionAllayed();
+        twins[1].EastWestResult.SetToSuspicionAllayed();
         var unknown = new BoardResultModel(1, 0, "A", 1, 1, 2, B3I_ScoringSide.NorthSouth, B3I_Source.BWS, false);
-        var saved = writer.UpdateSuspiciousContracts([named, unknown]);
-        Assert.Equal((true, 1), (saved.Success, saved.NumberOfUpdatedRecords));
-        using (var context = new BcsSqLiteDataContext())
-        {
-            // Saved again: of table 1's rows only the one of the board named has a new modify date.
-            Assert.Equal(1, Assert.Single(context.BoardResults.Where(br => br.TableNumber == 1).ToList(),
-                br => br.ModifyDate != new DateTime(2026, 12, 13, 20, 0, 0)).BoardNumber);
-        }
+        var saved = writer.UpdateSuspiciousContracts([twins[0].NorthSouthResult, twins[1].EastWestResult, unknown]);
+        Assert.Equal((true, 2), (saved.Success, saved.NumberOfUpdatedRecords));
+        var (allayed, notSuspicious) = (SuspicionLevel.SuspicionAllayed, (SuspicionLevel)0);
+        Assert.Equal(new[] { (allayed, notSuspicious), (notSuspicious, allayed) },
+            ((IBwsReader)provider).GetBoardResults("A", false, [1, 3]).OrderBy(t => t.BoardNumber)
+                .Select(t => (t.NorthSouthResult.SuspicionLevel, t.EastWestResult.SuspicionLevel)));
+    }
+
+    [Fact]
+    public void ComparableResultsComeFromMatesInAnotherSection()
+    {
+        var path = TestDatabase.CreateFresh();
+        var eventGuid = Guid.NewGuid().ToString("N");
+        var session = SampleEvent.Session(eventGuid, Guid.NewGuid().ToString("N"));
+        session.ScoringGroups[0].Sections = [TestEvent.Section("T"), TestEvent.Section("U")];
+        var (t, u) = (session.ScoringGroups[0].Sections[0].Tables[0].Rounds[0], session.ScoringGroups[0].Sections[1].Tables[0].Rounds[0]);
+        (t.MatesTableSectionLetters, t.MatesTableTableNumber, t.MatesTableRoundNumber) = ("U", 1, 1);
+        (u.MatesTableSectionLetters, u.MatesTableTableNumber, u.MatesTableRoundNumber) = ("T", 1, 1);
+        var provider = new EntityFrameworkSqLiteBwsDataProvider(eventGuid, () => false, () => null);
+        IBwsWriter writer = provider;
+        Assert.True(writer.CreateEvent([session], path, [], [], [], [], []));
+        writer.HandleEventQueueItem(Result(1, 1, 1, tricks: 10, letters: "T"), false);
+        writer.HandleEventQueueItem(Result(1, 1, 1, tricks: 8, letters: "U"), false);
+
+        var twin = Assert.Single(((IBwsReader)provider).GetBoardResults("T", true, [1, 2]));
+        Assert.Equal(("U", 8), (twin.NorthSouthResult.ComparableResult.SectionLetterId, twin.NorthSouthResult.ComparableResult.Tricks));
+    }
+
+    [Fact]
+    public void OnlyTheBoardsAskedForAreRead()
+    {
+        var (provider, _, _) = TestDatabase.CreateSampleEvent();
+        IBwsReader reader = provider;
+        ((IBwsWriter)provider).HandleEventQueueItem(Result(1, 1, 1), false);
+        ((IBwsWriter)provider).HandleEventQueueItem(Result(1, 2, 3), false);
+        Assert.Equal([1], reader.GetBoardResults("A", false, [1]).Select(t => t.BoardNumber));
+        Assert.Equal([3], reader.GetBoardResults(1, false, [3]).Select(t => t.BoardNumber));
+        Assert.Equal(2, reader.GetBoardResults("A", false, null).Count);
     }
 
     // Ranks 2 to 14 (Ace) are the bits 0 to 12 of a holding.
