@@ -78,11 +78,11 @@ namespace BellaLin.Quavovio.EfSqLiteDataProvider
                     }
                     context.SaveChanges();
 
-                    // This reordering comes after SaveChanges, so it only shapes the returned
-                    // model.
+                    // This filtering and reordering comes after SaveChanges, so it only shapes the
+                    // returned model. A null or empty section filter keeps every section.
                     foreach (var ev in result)
                     {
-                        ev.Sections = ev.Sections.OrderBy(s => s.Letters).ToList();
+                        ev.Sections = ev.Sections.Where(s => sectionFilter == null || !sectionFilter.Any() || sectionFilter.Contains(s.Letters)).OrderBy(s => s.Letters).ToList();
                     }
                     // The queried Quavovios are thrown away on purpose. Because the context
                     // tracks them, EF Core fix-up attaches them to the loaded tables, one query

@@ -178,9 +178,9 @@ namespace BellaLin.Quavovio.EfSqLiteDataProvider
       var result = GetSeatingForPairInRound(projectDb, sectionId, roundNumber, northSouthPairNumber, scoringSide);
       if (result == null)
         return default((int, B3I_ScoringSide));
-      // The side is read from the end-of-round movement: the pair counts as North-South only when
-      // its number equals that movement's North-South pair, otherwise East-West.
-      return (result.TableNumber, northSouthPairNumber == result.GetMovement(B3I_Moment.End)?.PairNorthSouth ? B3I_ScoringSide.NorthSouth : B3I_ScoringSide.EastWest);
+      // A side asked for is returned as is; otherwise it is read from the end-of-round movement: the
+      // pair counts as North-South only when its number equals that movement's North-South pair.
+      return (result.TableNumber, scoringSide is B3I_ScoringSide.NorthSouth or B3I_ScoringSide.EastWest ? scoringSide : northSouthPairNumber == result.GetMovement(B3I_Moment.End)?.PairNorthSouth ? B3I_ScoringSide.NorthSouth : B3I_ScoringSide.EastWest);
     }
 
     List<(string, int, int, B3I_ScoringSide)> IBwsReader.GetTablesForPair(string sectionLetters, (int, B3I_ScoringSide) pair)
@@ -194,7 +194,7 @@ namespace BellaLin.Quavovio.EfSqLiteDataProvider
       // looked up again in the mappings, so a pair seated in another section keeps that section's
       // letters.
       return GetSeatingsForPair(projectDb, sectionId, pair.Item1, pair.Item2).OrderBy(round => round.RoundNumber)
-        .Select(round => (mappings.First(map => map.Item1 == round.SectionId).Item2, round.TableNumber, round.RoundNumber, pair.Item1 == round.GetMovement(B3I_Moment.End)?.PairNorthSouth ? B3I_ScoringSide.NorthSouth : B3I_ScoringSide.EastWest)).ToList();
+        .Select(round => (mappings.First(map => map.Item1 == round.SectionId).Item2, round.TableNumber, round.RoundNumber, pair.Item2 is B3I_ScoringSide.NorthSouth or B3I_ScoringSide.EastWest ? pair.Item2 : pair.Item1 == round.GetMovement(B3I_Moment.End)?.PairNorthSouth ? B3I_ScoringSide.NorthSouth : B3I_ScoringSide.EastWest)).ToList();
     }
 
     #endregion

@@ -234,6 +234,9 @@ public partial class EntityFrameworkSqLiteBwsDataProvider
 
           if (!allSourcesKnown)
           {
+            // The refused section is removed again, so that a later update creates and links it.
+            context.Sections.Remove(section);
+            context.SaveChanges();
             return false;
           }
 
@@ -300,6 +303,13 @@ public partial class EntityFrameworkSqLiteBwsDataProvider
         $"{response} records removed from '{nameof(BridgeTable)}' having table number " +
         $"{string.Join(", ", deletedTableNumbers)}");
 
+      // The round 1 seats of the remaining tables are read now, because deleting a round deletes its seats.
+      List<EntityParticipation> roundOneSeats = context.Participations.AsNoTracking()
+        .Where(participation => participation.SectionId == sectionId &&
+          participation.RoundNumber == 1 &&
+          !string.IsNullOrEmpty(participation.PlayerNumber))
+        .ToList();
+
       foreach (TableDTO table in updatedSectionDto.Tables
         .OrderBy(x => x.TableNumber)
         .Where(x => !x.IsDeleted))
@@ -337,7 +347,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider
       // still returns true.
       try
       {
-        if (!RestoreParticipations(context, sectionId, updatedSectionDto, scoringsGroupProperties))
+        if (!RestoreParticipations(context, sectionId, updatedSectionDto, scoringsGroupProperties, roundOneSeats))
         {
           CompositeErrorLogger.Warn(
             $"Movement update for section '{updatedSectionDto.Letters}' " +

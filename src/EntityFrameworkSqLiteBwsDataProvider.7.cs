@@ -30,7 +30,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider
 	/// </para>
 	/// </summary>
 	private bool RestoreParticipations(BcsSqLiteDataContext context, int sectionId, SectionUpdateDTO updatedSectionDto,
-								List<(int SectionId, string SectionLetters, int ScoringGroupNumber, WinnersType Winners)> sectionMappings)
+								List<(int SectionId, string SectionLetters, int ScoringGroupNumber, WinnersType Winners)> sectionMappings, List<Participation> source)
 	{
 		//Once the section has explicit participations, the stored participations are only replaced
 		//by the complete set that accompanies the update.
@@ -113,12 +113,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider
 			return true;
 		}
 
-		//Expand the round 1 participations over the movements of the section.
-		var source = context.Participations
-							.Where(participation => participation.SectionId == sectionId &&
-													participation.RoundNumber == 1 &&
-													!string.IsNullOrEmpty(participation.PlayerNumber))
-							.ToList();
+		//Expand the round 1 participations, read before the rounds were replaced, over the movements of the section.
 
 		var movements = GetMovements(context, sectionId);
 

@@ -177,6 +177,45 @@ public class MovementTests
         Assert.False(writer.UpdateScoringGroup("Z", 1, ScoringTypes.UnknownOrNotRelevant));
     }
 
+    [Fact]
+    public void GetTableForPairReturnsTheSideAskedFor()
+    {
+        IBwsReader reader = TestDatabase.CreateSampleEvent().Provider;
+        Assert.Equal((1, B3I_ScoringSide.EastWest), reader.GetTableForPair("A", 1, 1, B3I_ScoringSide.EastWest));
+        Assert.Equal(B3I_ScoringSide.EastWest, reader.GetTablesForPair("A", (1, B3I_ScoringSide.EastWest))[0].Item4);
+    }
+
+    [Fact]
+    public void ARefusedCombiSectionLeavesNothingAndCanBeSentAgain()
+    {
+        var (provider, _, sessionGuid) = TestDatabase.CreateSampleEvent();
+        var combi = Update(sessionGuid, "X");
+        (combi.IsCombiSection, combi.NorthSouthPairSectionLetters, combi.EastWestPairSectionLetters) = (true, "Q", "A");
+        Assert.False(((IBwsWriter)provider).UpdateMovement(combi, null));
+        combi.NorthSouthPairSectionLetters = "A";
+        Assert.True(((IBwsWriter)provider).UpdateMovement(combi, null));
+        using var context = new BcsSqLiteDataContext();
+        Assert.Equal(context.Sections.Single(s => s.Letters == "X").Id, context.Sections.Single(s => s.Letters == "A").NorthSouthPairsCombiSectionId);
+    }
+
+    [Fact]
+    public void UpdateMovementFromRoundOneKeepsTheRoundOneSeats()
+    {
+        var (provider, _, sessionGuid) = TestDatabase.CreateSampleEvent();
+        Assert.True(((IBwsWriter)provider).UpdateMovement(Update(sessionGuid, "A", Table("A", 1, Round(1, 1, 1, 1), Round(1, 2, 1, 2)),
+            Table("A", 2, Round(2, 1, 2, 2), Round(2, 2, 2, 1)), Table("A", 3, Round(3, 1, 3, 3))), null));
+        Assert.Equal(new[] { "101", "103" }, ((IBwsReader)provider).GetParticipationsForSection("A", 2, false).Where(p => p.TableNumberId == 1).Select(p => p.PlayerNumberId).Order());
+        Assert.Equal(8, ((IBwsReader)provider).GetParticipationsForSection("A", 1, false).Count);
+    }
+
+    [Fact]
+    public void GetFullSessionsKeepsOnlyTheFilteredSections()
+    {
+        var (provider, _, sessionGuid) = TestDatabase.CreateSampleEvent();
+        Assert.True(((IBwsWriter)provider).UpdateMovement(Update(sessionGuid, "B", Table("B", 1, Round(1, 1, 1, 1))), null));
+        Assert.Equal(["B"], ((IBwsReader)provider).GetFullSessions(false, ["B"]).Sessions.Single().Sections.Select(s => s.SectionLetterId));
+    }
+
     private static (int Table, int Round)[] Rounds(string letters = "A")
     {
         using var context = new BcsSqLiteDataContext();
