@@ -46,10 +46,10 @@ public class CompositeLogger(params ILoggingService[] loggers) : ILoggingService
 }
 
 /// <summary>
-/// Logs the time between <see cref="Start"/> and <see cref="Stop"/> at <paramref name="level"/>, always Debug. Starts are kept per
+/// Logs the time between <see cref="Start"/> and <see cref="Stop"/> at Debug, the one <see cref="LogLevel"/>. Starts are kept per
 /// async flow on a stack, so one instance serves concurrent and nested calls; it never throws.
 /// </summary>
-public class PerformanceLogger(ILoggingService logger, LogLevel level)
+public class PerformanceLogger(ILoggingService logger, LogLevel _)
 {
     private readonly AsyncLocal<ImmutableStack<long>> _starts = new();
 
