@@ -34,8 +34,9 @@ namespace BellaLin.Quavovio.EfSqLiteDataProvider
                     var sections = new List<BellaLin.Quavovio.EfSqLiteDataProvider.Entities.Section>();
                     IQueryable<BellaLin.Quavovio.EfSqLiteDataProvider.Entities.Session> sessions;
                     // The two queries differ only in whether board results are eager-loaded. Keep
-                    // their other includes and filters in step.
-                    if (includeResults)
+                    // their other includes and filters in step. A section filter implicitly
+                    // requests results.
+                    if (includeResults || (sectionFilter != null && sectionFilter.Any()))
                     {
                         // A null or empty session filter selects every session of the current
                         // event.

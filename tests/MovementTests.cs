@@ -216,6 +216,16 @@ public class MovementTests
         Assert.Equal(["B"], ((IBwsReader)provider).GetFullSessions(false, ["B"]).Sessions.Single().Sections.Select(s => s.SectionLetterId));
     }
 
+    [Fact]
+    public void GetFullSessionsWithASectionFilterBringsItsResults()
+    {
+        var provider = TestDatabase.CreateSampleEvent().Provider;
+        Assert.Equal(CommunicationResult.Success, ((IBwsWriter)provider).HandleEventQueueItem(Example.SampleEvent.Result(), false));
+        var section = ((IBwsReader)provider).GetFullSessions(false, ["A"]).Sessions.Single().Sections.Single();
+        Assert.Single(section.Tables.SelectMany(t => t.Rounds).SelectMany(r => r.BoardModel.BoardResults));
+        Assert.Empty(((IBwsReader)provider).GetFullSessions(false, null).Sessions.Single().Sections.Single().Tables.SelectMany(t => t.Rounds).SelectMany(r => r.BoardModel.BoardResults));
+    }
+
     private static (int Table, int Round)[] Rounds(string letters = "A")
     {
         using var context = new BcsSqLiteDataContext();
