@@ -2,6 +2,7 @@ using BellaLin.Quavovio.DataConnectorClasses.SharedDTO;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
 using BellaLin.Quavovio3.Infrastructure.Interfaces;
 using BellaLin.Quavovio3.Infrastructure.Models;
+using Example;
 
 namespace BellaLin.Quavovio.EfSqLiteDataProvider.Tests;
 
@@ -220,10 +221,12 @@ public class MovementTests
     public void GetFullSessionsWithASectionFilterBringsItsResults()
     {
         var provider = TestDatabase.CreateSampleEvent().Provider;
-        Assert.Equal(CommunicationResult.Success, ((IBwsWriter)provider).HandleEventQueueItem(Example.SampleEvent.Result(), false));
-        var section = ((IBwsReader)provider).GetFullSessions(false, ["A"]).Sessions.Single().Sections.Single();
-        Assert.Single(section.Tables.SelectMany(t => t.Rounds).SelectMany(r => r.BoardModel.BoardResults));
-        Assert.Empty(((IBwsReader)provider).GetFullSessions(false, null).Sessions.Single().Sections.Single().Tables.SelectMany(t => t.Rounds).SelectMany(r => r.BoardModel.BoardResults));
+        Assert.Equal(CommunicationResult.Success, ((IBwsWriter)provider).HandleEventQueueItem(SampleEvent.Result(), false));
+        Assert.Single(Results(((IBwsReader)provider).GetFullSessions(false, ["A"])));
+        Assert.Empty(Results(((IBwsReader)provider).GetFullSessions(false, null)));
+
+        static IEnumerable<TwinnedBoardResult> Results(ModelBasedEventData model) =>
+            model.Sessions.Single().Sections.Single().Tables.SelectMany(t => t.Rounds).SelectMany(r => r.BoardModel.BoardResults);
     }
 
     private static (int Table, int Round)[] Rounds(string letters = "A")
