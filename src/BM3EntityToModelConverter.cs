@@ -118,7 +118,7 @@ public class BM3EntityToModelConverter
                         
                         // Convert TD-Calls and put it in the quavovio
                         var tdCallEntities =  entityData.TDCalls
-                            .Where(tc => tc.SectionId == quavovioEntity.SectionId && tc.TableNumber == quavovioEntity.TableNumber)
+                            .Where(tc => tc.SectionId == quavovioEntity.SectionId && tc.TableNumber == quavovioEntity.TableNumber && tc.Direction == quavovioEntity.Direction)
                             .OrderByDescending(tc => tc.RoundNumber)
                             .ToList();
                         quavovioModel.TDCalls = tdCallEntities
@@ -526,8 +526,11 @@ public class BM3EntityToModelConverter
                                                                       p.Moment == originalParticipation.Moment &&
                                                                       p.Position == originalParticipation.Position);
                     // Convert the player object
-                    participation.Player = ConvertPlayer(originalParticipation.Player, sectionLetters, originalParticipation.TableNumber,
-                                                                           originalParticipation.Position, originalParticipation.RoundNumber);
+                    if (originalParticipation.Player is not null)
+                    {
+                        participation.Player = ConvertPlayer(originalParticipation.Player, sectionLetters, originalParticipation.TableNumber,
+                                                                               originalParticipation.Position, originalParticipation.RoundNumber);
+                    }
                 }
             }
             

@@ -32,10 +32,8 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
         {
             var combiSection = allSectionEntities.Single(section => section.Letters == combiSectionDto.Letters);
             var nsSection = allSectionEntities.SingleOrDefault(entity => entity.Letters == combiSectionDto.NorthSouthPairSectionLetters);
-            // A missing north-south section ends the whole method, so the east-west link is
-            // skipped as well.
-            if (nsSection is null) return;
-            nsSection.NorthSouthPairsCombiSection = combiSection;
+            // A missing north-south section is skipped; the east-west link is still made.
+            if (nsSection is not null) nsSection.NorthSouthPairsCombiSection = combiSection;
         }
         if (!combiSectionDto.EastWestPairSectionLetters.IsNullOrEmpty())
         {
@@ -101,10 +99,9 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
         context.BridgeTables.AddRange(brdTableEntities);
         context.Rounds.AddRange(rndEntities);
 
-        // A failed save is swallowed here, and the method still goes on to write the boards and
-        // returns true.
+        // A failed save is logged and reported as false; the boards are then not written.
         try { context.SaveChanges(); }
-        catch (Exception) { }
+        catch (Exception ex) { CompositeErrorLogger.Error(ex); return (false, brdTableEntities); }
 
         // The flag is set only when at least one round refers to a mate table in a section that
         // has a mapped id. In that case boards are first bulk inserted as mateless clones and then
@@ -122,10 +119,9 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
             // save.
             context.Boards.AddRange(boardEntities);
             try { context.SaveChanges(); }
-            catch (Exception) { }
+            catch (Exception ex) { CompositeErrorLogger.Error(ex); return (false, brdTableEntities); }
         }
 
-        // The success flag is always true, whatever happened in either save.
         return (true, brdTableEntities);
     }
     #endregion
@@ -172,8 +168,8 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
     }
 
     /// <summary>
-    /// Replaces all players of the current event with the external list. The old rows are deleted
-    /// and saved before the bulk insert, so if the insert fails the event is left with no players.
+    /// Replaces all players of the current event with the external list. The delete and the bulk
+    /// insert share one transaction, so if the insert fails the old players stay.
     /// </summary>
     List<PlayerModel> IBwsWriter.CopyExternalPlayers()
     {
@@ -196,9 +192,11 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
                     .ToList();
 
                 using var context = new BcsSqLiteDataContext();
+                using var transaction = context.Database.BeginTransaction();
                 context.Players.RemoveRange(context.Players.Where(p => p.SessionGuid == _currentEventGuid));
                 context.SaveChanges();
                 context.BulkInsert(models);
+                transaction.Commit();
                 return expPlayers;
                 
         }

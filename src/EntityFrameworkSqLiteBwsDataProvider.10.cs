@@ -74,7 +74,9 @@ public partial class EntityFrameworkSqLiteBwsDataProvider  : IBwsReader, IBwsWri
             var combiSectionLetters = sectionDtos.Values.Where(s=>s.IsCombiSection).Select(s=>s.Letters).ToHashSet();
             var explicitSectionLetters = sectionDtos.Values.Where(s=>s.HasExplicitParticipations).Select(s=>s.Letters).ToHashSet();
 
-            var createdTables = AddTablesAndRounds(ctx, sections, sectionDtos, sectionId4SectionLetters).Item2;
+            var (tablesAdded, createdTables) = AddTablesAndRounds(ctx, sections, sectionDtos, sectionId4SectionLetters);
+            // A failed save of the tables, rounds or boards has been logged there.
+            if (!tablesAdded) return false;
             
             var players = new List<Player>();
             foreach (var pDto in playerDataDtos.Where(pd => !pd.PlayerNumber.IsNullOrWhiteSpace()).DistinctBy(pd=>(pd.SessionGuid, pd.PlayerNumber)))

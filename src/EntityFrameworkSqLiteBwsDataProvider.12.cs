@@ -28,11 +28,11 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
 			.GroupBy(boardResult => new {boardResult.BoardNumber, boardResult.ScoringSide})
 			.Select(groupedBoards => groupedBoards.Count());
 
-		var highestTotalNumberOfTablesForNS = grouping.Max();
+		var highestTotalNumberOfTablesForNS = grouping.Max(count => (int?)count) ?? 1;
 		// Each group counts the results for one board from one scoring side. Four results give a
 		// top of (2 * 4) - 2 = 6, because each result scores 2 points for every other result
-		// beaten. If every result is soft deleted or no section matches, the sequence is empty,
-		// and Max on an empty sequence of non-nullable ints throws.
+		// beaten. If every result is soft deleted or no section matches, the sequence is empty
+		// and counts as one result, which gives a top of 0.
 		var highestTop = (2 * highestTotalNumberOfTablesForNS) - 2;
 		return highestTop;
 	}

@@ -107,13 +107,15 @@ namespace BellaLin.Quavovio.EfSqLiteDataProvider
                     cache.SeatingsPerPair[pairKey] = seatingsForPair;
                 }
 
-                // A pair without a round 1 seating fails. More than one round 1 seating throws and
-                // ends up as Error.
+                // A pair without a round 1 seating, or one with no current movement, fails. More
+                // than one round 1 seating throws and ends up as Error.
                 Round? round1 = seatingsForPair.SingleOrDefault(s => s.RoundNumber == 1);
                 if (round1 == null)
                     return (CommunicationResult.Failed, participations);
 
                 Movement? movement1 = round1.GetMovement(B3I_Moment.Current);
+                if (movement1 == null)
+                    return (CommunicationResult.Failed, participations);
                 var candidates = seatingsForPair.Select(s => s.GetMovement(B3I_Moment.Current))
                                                 .ThatAreNotNothing();
 

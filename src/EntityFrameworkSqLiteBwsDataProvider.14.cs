@@ -26,6 +26,8 @@ public partial class EntityFrameworkSqLiteBwsDataProvider :
         try
         {
             using var context = new BcsSqLiteDataContext();
+            // The rows are deleted and re-added in two saves; one transaction keeps them if the second fails.
+            using var transaction = context.Database.BeginTransaction();
             
             var sectionId = GetSectionIdForLetter(context, eventQueueItem.SectionLetters);
             if (sectionId == 0)
@@ -113,6 +115,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider :
                 return CommunicationResult.NotAcknowledged;
             }
 
+            transaction.Commit();
             return CommunicationResult.Acknowledged;
         }
         catch (Exception ex)

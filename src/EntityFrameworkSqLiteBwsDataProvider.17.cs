@@ -14,9 +14,9 @@ namespace BellaLin.Quavovio.EfSqLiteDataProvider;
 public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWriter, ITableManagement, IManageLocalEvents, IEventManagement
 {
     protected List<Player> GetPlayersForSession(BcsSqLiteDataContext context, string sessionGuid, IEnumerable<string>? playerNumbers = null) {
-        // An absent or empty list of player numbers returns an empty list without a query. This
-        // makes the whole-session branch below unreachable.
-        if (playerNumbers == null || !playerNumbers.Any()) {
+        // An empty list of player numbers returns an empty list without a query; an absent list
+        // returns every player of the session.
+        if (playerNumbers != null && !playerNumbers.Any()) {
             return [];
         }
         List<Player> result = (playerNumbers != null)

@@ -206,10 +206,10 @@ public partial class EntityFrameworkSqLiteBwsDataProvider
         if (section.IsCombiSection)
         {
           scoringsGroupProperties
-            .SingleOrDefault(x => x.ScoringGroupWinnerType == WinnersType.NorthSouthPair);
+            .FirstOrDefault(x => x.ScoringGroupWinnerType == WinnersType.NorthSouthPair);
 
           scoringsGroupProperties
-            .SingleOrDefault(x => x.ScoringGroupWinnerType == WinnersType.EastWestPair);
+            .FirstOrDefault(x => x.ScoringGroupWinnerType == WinnersType.EastWestPair);
 
           bool allSourcesKnown = true;
 

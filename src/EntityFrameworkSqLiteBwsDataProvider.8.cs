@@ -31,8 +31,8 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
             using var dbContext = new BcsSqLiteDataContext();
             var sectionPropertiess = GetSectionPropertiessForScoringGroups(dbContext, _currentEventGuid);
             // Sections are grouped by the third tuple item of their mapping. A letter with no
-            // mapping gives a default key and still gets hand records written under it.
-            var sections = forSections.GroupBy(sectionLetters => sectionPropertiess.SingleOrDefault(map => map.sectionLetters == sectionLetters).Item3);
+            // mapping is skipped, as participations skip it.
+            var sections = forSections.Where(sectionLetters => sectionPropertiess.Any(map => map.sectionLetters == sectionLetters)).GroupBy(sectionLetters => sectionPropertiess.SingleOrDefault(map => map.sectionLetters == sectionLetters).Item3);
             var handrecords = new List<Handrecord>();
             foreach (var group in sections)
             {

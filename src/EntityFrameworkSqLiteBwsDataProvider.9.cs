@@ -39,6 +39,8 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
             using var context = new BcsSqLiteDataContext();
             // Applies pending migrations so the tables exist before any delete or insert.
             context.Database.Migrate();
+            // The deletes and both saves run in one transaction, so a failed save keeps the old event.
+            using var transaction = context.Database.BeginTransaction();
 
             if (replaceEvent)
             {
@@ -197,6 +199,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
             // The second save writes the tables and their children together with the restored
             // combi section links.
             context.SaveChanges();
+            transaction.Commit();
             _performanceLogger.Stop(nameof(CreateEvent), null, nameof(EntityFrameworkSqLiteBwsDataProvider));
             return true;
         }

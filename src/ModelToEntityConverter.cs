@@ -345,10 +345,10 @@ public class ModelToEntityConverter
 
     private static ScoringGroup ConvertScoringGroup(ScoringGroupModel model, ModelBasedEventData data)
     {
-        // A scoring group takes the event guid of the first session, or an empty string when there
-        // are no sessions, so all groups share one event key.
+        // A scoring group takes the event key of the first session, as ConvertSession resolves it,
+        // or an empty string when there are no sessions, so all groups share one event key.
         return new ScoringGroup(
-            data.Sessions.FirstOrDefault()?.EventGuid ?? string.Empty, model.ScoringGroupId, model.ScoringGroupMethod)
+            data.Sessions.Select(session => ConvertSession(session).EventGuid).FirstOrDefault() ?? string.Empty, model.ScoringGroupId, model.ScoringGroupMethod)
         {
             Name = model.Name
         };

@@ -82,6 +82,8 @@ public class ConverterTests
         Assert.Same(sections["C"], sections["A"].NorthSouthPairsCombiSection);
         Assert.Same(sections["C"], sections["B"].EastWestPairsCombiSection);
         Assert.Null(sections["A"].EastWestPairsCombiSection);
+        // A seat whose player entity is missing still converts.
+        sections["A"].Tables.Single().Rounds.Single().Movements.Single().Participations.Single(p => p.Position == B3I_Direction.East).Player = null;
         var back = new BM3EntityToModelConverter().Convert(entities, SetSectionIds(entities));
 
         var models = back.Sessions.Single().Sections.ToDictionary(s => s.SectionLetterId);
@@ -104,6 +106,15 @@ public class ConverterTests
         Assert.Equal((1, "8211", "8212"), combiPairs[B3I_ScoringSide.EastWest]);
         Assert.Equal(("7111", "7112"), participants.Where(p => p.SectionLetterId == "A" && p.ParticipantNumber == 1)
             .Select(p => (p.NorthOrEastPlayer.PlayerNumberId, p.SouthOrWestPlayer.PlayerNumberId)).Single());
+    }
+
+    [Fact]
+    public void AStandaloneSessionKeysItsScoringGroupLikeItsSections()
+    {
+        var data = Event(Section("A", WinnersType.OneWinner));
+        data.Sessions[0].EventGuid = "";
+        var entities = new ModelToEntityConverter().Convert(data);
+        Assert.Equal((SessionGuid, SessionGuid), (entities.GetSections().Single().EventGuid, entities.ScoringGroups.Single().EventGuid));
     }
 
     [Fact]

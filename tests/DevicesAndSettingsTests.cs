@@ -91,14 +91,22 @@ public class DevicesAndSettingsTests
     [Fact]
     public async Task TdCallsAreStoredReadFromAnIdAndResetByTable()
     {
-        var (provider, _, _) = TestDatabase.CreateSampleEvent();
+        var (provider, _, sessionGuid) = TestDatabase.CreateSampleEvent();
         IBwsWriter writer = provider;
         IBwsReader reader = provider;
         ITableManagement tables = provider;
+        // Table 1 gets a second device, facing East-West; the call below comes from the North-South one.
+        var model = reader.GetFullSession(sessionGuid, false);
+        model.Sessions[0].Sections[0].Tables.Single(t => t.TableNumberId == 1).Quavovios.Add(
+            new QuavovioModel(QuavovioModel.ConnectionMode.Auto, false) { SectionLetterId = "A", TableNumberId = 1, Direction = B3I_Direction.Ew });
+        Assert.True(provider.CreateEvent(new ModelToEntityConverter().Convert(model)));
         var item = new CallTDEventQueueItem { SectionLetters = "A", TableNumber = 1, RoundNumber = 1,
             QuavovioDirection = B3I_Direction.NorthSouth, TimeStamp = new DateTime(2026, 12, 13, 20, 0, 0) };
         Assert.Equal(CommunicationResult.Acknowledged, writer.HandleEventQueueItem(item, false));
         Assert.Equal(CommunicationResult.Acknowledged, writer.HandleEventQueueItem(item, false));
+        Assert.Single(reader.GetFullSession(sessionGuid, false).TDCalls);
+        Assert.Equal([(B3I_Direction.NorthSouth, 1), (B3I_Direction.Ew, 0)], Quavovios(reader, sessionGuid)
+            .Where(q => q.TableNumberId == 1).Select(q => (q.Direction, q.TDCalls.Count)).OrderBy(d => d.Direction));
         var call = new TDCallModel { SectionLetterId = "A", TableNumberId = 2, RoundId = 2, Direction = B3I_Direction.NorthSouth, Timestamp = 5 };
         Assert.Equal(ResultCode.Success, await tables.InsertOrUpdateTDCallAsync(call));
 

@@ -2,6 +2,7 @@ using BellaLin.Quavovio.DataConnectorClasses.SharedDTO;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
 using BellaLin.Quavovio3.Infrastructure.Interfaces;
 using BellaLin.Quavovio3.Infrastructure.Models;
+using BellaLin.Quavovio3.Infrastructure.Models.EventQueue;
 using Example;
 
 namespace BellaLin.Quavovio.EfSqLiteDataProvider.Tests;
@@ -87,6 +88,10 @@ public class EventLifecycleTests
         Assert.Equal([(1, B3I_Direction.North, "201"), (1, B3I_Direction.South, generated), (2, B3I_Direction.North, "201")],
             seatsB.Select(p => (p.RoundId, p.Position, p.PlayerNumberId)).OrderBy(s => s.RoundId).ThenBy(s => s.Position));
         Assert.Equal("Eve", seatsB.Single(p => p.PlayerNumberId == generated).PlayerFirstName);
+        // Fay sits alone in round 2; the swap would move her onto Eve's seat in round 1, so it fails and her seats stay.
+        Assert.Equal(CommunicationResult.AnotherError, ((IBwsWriter)provider).HandleEventQueueItem(new SwapPlayersEventQueueItem
+            { SectionLetters = "B", SessionGuid = sessionGuid, TableNumber = 1, RoundNumber = 2, ScoringSide = B3I_ScoringSide.NorthSouth }, false));
+        Assert.Equal(seatsB.Count, reader.GetParticipationsForSection("B", 1, false).Count);
 
         var hand = Assert.Single(reader.GetHandrecords("B", [1], false));
         Assert.Equal(("AKQ", "JT9"), (hand.NorthSpades, hand.WestClubs));
@@ -147,6 +152,13 @@ public class EventLifecycleTests
             [new HandrecordDTO { EventGuid = eventGuid, ScoringGroupNumber = 1, BoardNumber = 1, NorthSpades = "AKQ" }], [], []));
         Assert.Equal(CommunicationResult.Success, ((IBwsWriter)provider).HandleEventQueueItem(SampleEvent.Result(), false));
         var before = Shape(reader.GetFullSessions(true, null));
+
+        // A model that seats Ann twice in round 1 of section A is refused, and the stored event stays as it was.
+        var twice = reader.GetFullSessions(true, null);
+        twice.Sessions[0].Sections.Single(s => s.SectionLetterId == "A").Tables.SelectMany(t => t.Rounds).SelectMany(r => r.Movements)
+            .SelectMany(m => m.Participations).First(p => p.PlayerNumberId == "103" && p.RoundId == 1).PlayerNumberId = "101";
+        Assert.False(provider.CreateEvent(new ModelToEntityConverter().Convert(twice)));
+        Assert.Equal(before, Shape(reader.GetFullSessions(true, null)));
 
         Assert.True(provider.CreateEvent(new ModelToEntityConverter().Convert(reader.GetFullSessions(true, null))));
 

@@ -190,6 +190,13 @@ public class MovementTests
     public void ARefusedCombiSectionLeavesNothingAndCanBeSentAgain()
     {
         var (provider, _, sessionGuid) = TestDatabase.CreateSampleEvent();
+        // Two sections of north-south pairs in the event.
+        foreach (var letters in new[] { "B", "D" })
+        {
+            var pairs = Update(sessionGuid, letters);
+            pairs.Winners = (int)WinnersType.NorthSouthPair;
+            Assert.True(((IBwsWriter)provider).UpdateMovement(pairs, null));
+        }
         var combi = Update(sessionGuid, "X");
         (combi.IsCombiSection, combi.NorthSouthPairSectionLetters, combi.EastWestPairSectionLetters) = (true, "Q", "A");
         Assert.False(((IBwsWriter)provider).UpdateMovement(combi, null));
