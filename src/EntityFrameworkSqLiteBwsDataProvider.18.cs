@@ -1,9 +1,0 @@
-using BellaLin.Quavovio3.Infrastructure.Interfaces;
-
-namespace BellaLin.Quavovio.EfSqLiteDataProvider
-{
-    public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWriter, ITableManagement, IManageLocalEvents,
-        IEventManagement
-    {
-    }
-}
