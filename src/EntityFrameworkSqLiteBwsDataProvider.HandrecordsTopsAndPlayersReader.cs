@@ -247,7 +247,7 @@ namespace BellaLin.Quavovio.EfSqLiteDataProvider
                         // fewer than two entries.
                         foreach (B3I_Direction dir in new[] { B3I_Direction.NORTH, B3I_Direction.SOUTH, B3I_Direction.EAST, B3I_Direction.WEST })
                         {
-                            Entities.Player? player = movement.GetParticiparticipation(dir)?.Player;
+                            Entities.Player? player = movement.GetParticipation(dir)?.Player;
                             PlayerModel? player_model = null;
                             if(player != null)
                             {

@@ -107,16 +107,16 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
                 return PlayerWriteResult.From(CommunicationResult.Success, new List<ParticipationModel>());
             }
 
-            var (result0, seatTemplate) = BuildParticipationsForSeat(
+            var (seatResult, seatTemplate) = BuildParticipationsForSeat(
                 context,
                 queryCache,
                 sectionId,
                 sectionProps.WinnersType,
                 item);
 
-            if (result0 != CommunicationResult.Success)
+            if (seatResult != CommunicationResult.Success)
             {
-                return PlayerWriteResult.Failure(result0);
+                return PlayerWriteResult.Failure(seatResult);
             }
 
             // The template can cover more seats than the requested table, round and position.

@@ -70,26 +70,26 @@ public partial class EntityFrameworkSqLiteBwsDataProvider :
                 DebugLogger.Debug($"Found one player to swap: '{swappedPlayers.Single().PlayerNumber}'");
                 // A single match means only one seat of the side is filled; every row of that
                 // player in the session is flipped to the opposite seat.
-                var charForOther = context.Participations
+                var participationsOfPlayer = context.Participations
                     .Where(participation =>
                         participation.SessionGuid == eventQueueItem.SessionGuid
                         && participation.PlayerNumber == swappedPlayers.Single().PlayerNumber)
                     .ToList();
-                context.Participations.RemoveRange(charForOther);
+                context.Participations.RemoveRange(participationsOfPlayer);
                 context.SaveChanges();
 
-                foreach (var charFor in charForOther)
+                foreach (var participation in participationsOfPlayer)
                 {
-                    charFor.Position = charFor.Position.Opposite();
+                    participation.Position = participation.Position.Opposite();
                 }
                 
-                context.Participations.AddRange(charForOther);
+                context.Participations.AddRange(participationsOfPlayer);
                 context.SaveChanges();
             }
             else if (swappedPlayers.Count == 2)
             {
                 DebugLogger.Debug($"Found two players to swap: {string.Join(" & ", swappedPlayers.Select(p => p.PlayerNumber))}");
-                var charForOthers = context.Participations
+                var participationsOfPlayers = context.Participations
                     .Where(participation =>
                         participation.SessionGuid == eventQueueItem.SessionGuid
                         && (participation.PlayerNumber == swappedPlayers[0].PlayerNumber
@@ -98,15 +98,15 @@ public partial class EntityFrameworkSqLiteBwsDataProvider :
                 // The players' rows are deleted and saved before being re-added with new
                 // positions, so a stored key that includes Position is never updated in place;
                 // both players' rows across the whole session are moved, not just this round's.
-                context.Participations.RemoveRange(charForOthers);
+                context.Participations.RemoveRange(participationsOfPlayers);
                 context.SaveChanges();
 
-                foreach (var charFor in charForOthers)
+                foreach (var participation in participationsOfPlayers)
                 {
-                    charFor.Position = charFor.Position.Opposite();
+                    participation.Position = participation.Position.Opposite();
                 }
 
-                context.Participations.AddRange(charForOthers);
+                context.Participations.AddRange(participationsOfPlayers);
                 context.SaveChanges();
             }
             else

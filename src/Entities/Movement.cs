@@ -39,6 +39,6 @@ public class Movement : EntityBase {
     /// Returns null when no participation is seated at the given position; the first match wins if
     /// several share it.
     /// </summary>
-    public Participation GetParticiparticipation(B3I_Direction position)
+    public Participation GetParticipation(B3I_Direction position)
         => Participations.FirstOrDefault(p => p.Position == position);
 }
