@@ -539,8 +539,7 @@ public class BM3EntityToModelConverter
                 .OrderBy(br => br.BoardNumber)
                 .Select(br => ConvertBoardResult(br, sectionLetters))
                 .ToList();
-            var unlinkedResults1 = TwinnedBoardResult.CreateFromLinkedPairs(unlinkedResults);
-            round.BoardModel.BoardResults = unlinkedResults1;
+            round.BoardModel.BoardResults = TwinnedBoardResult.CreateFromLinkedPairs(unlinkedResults);
         }
         return convertedRounds;
     }
@@ -595,7 +594,7 @@ public class BM3EntityToModelConverter
             ScoringSide = originalBoardresult.ScoringSide,
             LeadCardSuit = originalBoardresult.LeadCardSuit,
             LeadCardRank = originalBoardresult.LeadCardCard,
-            Complete = (SByte)1,
+            Complete = BoardResult.IsCompleted,
             IsDeleted = originalBoardresult.IsDeleted,
         };
         

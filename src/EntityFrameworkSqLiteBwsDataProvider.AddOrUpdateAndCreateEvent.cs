@@ -47,14 +47,12 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
             // the existing rows.
             dbContext.BulkInsertOrUpdate(handrecords);
             // The count is the number of records sent, not the number that actually changed.
-            var result = new SaveRecordsResult { NumberOfUpdatedRecords = handrecords.Count, Success = true };
-            return result;
+            return new SaveRecordsResult { NumberOfUpdatedRecords = handrecords.Count, Success = true };
         }
         catch (Exception ex)
         {
             CompositeErrorLogger.Error(ex);
-            var result = new SaveRecordsResult { Success = false };
-            return result;
+            return new SaveRecordsResult { Success = false };
         }
     }
 
@@ -215,8 +213,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
         catch (Exception ex)
         {
             CompositeErrorLogger.Error(ex);
-            var result = new SaveRecordsResult { Success = false };
-            return result;
+            return new SaveRecordsResult { Success = false };
         }
         finally
         {

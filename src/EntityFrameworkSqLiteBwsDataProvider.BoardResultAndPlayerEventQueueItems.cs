@@ -33,8 +33,7 @@ public partial class EntityFrameworkSqLiteBwsDataProvider : IBwsReader, IBwsWrit
 		// top of (2 * 4) - 2 = 6, because each result scores 2 points for every other result
 		// beaten. If every result is soft deleted or no section matches, the sequence is empty
 		// and counts as one result, which gives a top of 0.
-		var highestTop = (2 * highestTotalNumberOfTablesForNS) - 2;
-		return highestTop;
+		return (2 * highestTotalNumberOfTablesForNS) - 2;
 	}
 
 	protected CommunicationResult HandleDeleteBoardResultEventqueueItem(DeleteBoardResultEventQueueItem boardEventQueueItem)

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Diagnostics;
 using System.Linq;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Context;
 using BellaLin.Quavovio.EfSqLiteDataProvider.Entities;
@@ -66,10 +65,7 @@ namespace BellaLin.Quavovio.EfSqLiteDataProvider
                             .Where(ses => ses.EventGuid == _currentEventGuid)
                             .Where((ses => sessionFilter == null || !sessionFilter.Any() || sessionFilter.Contains(ses.SessionGuid)));
                     }
-                    var sw21 = new Stopwatch();
-                    sw21.Start();
                     result = sessions.ToList();
-                    sw21.Stop();
 
                     // Opening the data counts as a write. LastOpened is stamped in UTC and saved
                     // before anything else is built from the sessions.
