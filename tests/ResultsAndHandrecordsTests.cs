@@ -189,7 +189,7 @@ public class ResultsAndHandrecordsTests
         writer.AddOrUpdateHandrecords(["A"], [Deal(1, Cards(14, 11), 9)], B3I_Source.ScoringProgram);
 
         var board1 = Assert.Single(reader.GetHandrecords("A", [1], false));
-        Assert.Equal((1, 1, "AJ", "102", (byte)255), (board1.ScoringGroupId, board1.BoardNumberId, board1.NorthSpades, board1.EastHearts, board1.dd_NorthSpades));
+        Assert.Equal((1, 1, "AJ", "102", Handrecord.NoDoubleDummyValue), (board1.ScoringGroupId, board1.BoardNumberId, board1.NorthSpades, board1.EastHearts, board1.dd_NorthSpades));
         var evaluated = Assert.Single(reader.GetHandEvaluations("A", [1]));
         Assert.Equal((9, 9, 3), (evaluated.dd_NorthSpades, evaluated.dd_SouthClubs, evaluated.dd_WestNoTrump));
         Assert.Equal(new[] { (1, "AJ"), (2, "K") }, reader.GetHandrecordsForSection("A", false, false).OrderBy(hr => hr.BoardNumberId).Select(hr => (hr.BoardNumberId, hr.NorthSpades)));
